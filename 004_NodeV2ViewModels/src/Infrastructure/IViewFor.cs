@@ -1,0 +1,10 @@
+namespace NodeV2.ViewModels.Infrastructure
+{
+    /// <summary>
+    /// Binds a view to its page view model type.
+    /// </summary>
+    public interface IViewFor<T> : IViewFor where T : IPageViewModel
+    {
+        T ViewModel { get; set; }
+    }
+}

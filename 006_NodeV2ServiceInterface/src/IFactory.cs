@@ -1,0 +1,7 @@
+namespace NodeV2.Service.Interface
+{
+    public interface IFactory<T>
+    {
+        T Create();
+    }
+}
