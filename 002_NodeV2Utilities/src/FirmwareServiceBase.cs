@@ -31,11 +31,11 @@ namespace NodeV2.Utilities
         /// </summary>
         protected FirmwareType GetFirmwareTypeFromFilename(string filename)
         {
-            if (filename.Contains("_Target_")) return FirmwareType.Target;
+            if (filename.Contains("_Target_")) return FirmwareType.Controller;
 
             if (filename.Contains("_Bootloader_")) return FirmwareType.Bootloader;
 
-            if (filename.Contains("_BluetoothLE_")) return FirmwareType.BluetoothLe;
+            if (filename.Contains("_BluetoothLE_")) return FirmwareType.Bluetooth;
 
             return FirmwareType.Unknown;
         }
