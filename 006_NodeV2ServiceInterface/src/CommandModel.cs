@@ -461,7 +461,7 @@ namespace NodeV2.Service.Interface
         /// Only the letters A, B and C are accepted, and they are case-sensitive, so 'a' throws.
         /// Program_T is not reachable through this builder.
         /// </summary>
-        static object BuildProgram(char program, object setObject)
+        internal static object BuildProgram(char program, object setObject)
         {
             switch (program)
             {
@@ -478,7 +478,7 @@ namespace NodeV2.Service.Interface
         /// <summary>
         /// Only station numbers 1 to 4 are accepted; any other number throws.
         /// </summary>
-        static object BuildStation(int station, object setObject)
+        internal static object BuildStation(int station, object setObject)
         {
             switch (station)
             {
@@ -488,6 +488,14 @@ namespace NodeV2.Service.Interface
                 case 4: return new { Set = new { Station_4 = setObject } };
                 default : throw new System.Exception("Bad station number");
             }
+        }
+
+        /// <summary>
+        /// The program letters ManualProgram takes.
+        /// </summary>
+        public static class ManualPrograms
+        {
+            public const string A = "A", B = "B", C = "C";
         }
 
         public static object ManualProgram(string programLetter)

@@ -169,13 +169,13 @@ namespace NodeV2.Services
         }
 
         public static bool IsControllerOff(this CommandModel readResult) =>
-            readResult.State.ControllerState == (byte)ControllerState.Off;
+            readResult.State.ControllerState == (byte)ControllerState.SystemOff;
 
         public static bool IsControllerSuspended(this CommandModel readResult)
         {
             var controllerState = (ControllerState)readResult.State.ControllerState;
             return readResult.SoilOrRainOff()
-                || controllerState == ControllerState.WaitForCold;
+                || controllerState == ControllerState.RainDelay;
         }
 
         /// <summary>
@@ -184,8 +184,8 @@ namespace NodeV2.Services
         private static bool SoilOrRainOff(this CommandModel readResult)
         {
             var controllerState = (ControllerState)readResult.State.ControllerState;
-            return controllerState == ControllerState.SoilSensor
-                || controllerState == ControllerState.ClickSensor;
+            return controllerState == ControllerState.SoilOff
+                || controllerState == ControllerState.RainOff;
         }
 
         public static bool IsSoilMoistureSensorTriggered(this CommandModel readResult)

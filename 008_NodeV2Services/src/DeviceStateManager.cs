@@ -167,9 +167,9 @@ namespace NodeV2.Services
             });
 
             Trace.WriteLine("DeviceStateManager UpdateAsync " + Newtonsoft.Json.JsonConvert.SerializeObject(command));
-            // The sent command is merged into the local copy so the cache matches the device
-            // without another read.
-            ApplyJsonPatch(Current, command);
+            // The sections under the sent command's Set are merged into the local copy so the
+            // cache matches the device without another read.
+            ApplyJsonPatch(Current, command.GetType().GetProperty("Set").GetValue(command));
             
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(Current);
 

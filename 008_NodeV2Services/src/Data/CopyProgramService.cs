@@ -45,7 +45,7 @@ namespace NodeV2.Services.Data
                 CreatedOn = jsonDate
             };
 
-            dataService.InsertDataAsync(newSavedSchedule);
+            dataService.InsertDataAsync<SavedSchedules>(newSavedSchedule);
         }
 
         public async Task PushSavedToDevice()

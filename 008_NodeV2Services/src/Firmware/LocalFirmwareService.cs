@@ -22,12 +22,12 @@ namespace NodeV2.Services.Firmware
 
         /// <summary>
         /// Classification goes by filename markers, checked in this order; a name with none of them
-        /// counts as Application.
+        /// counts as Controller.
         /// </summary>
         public FirmwareType GetFirmwareType(string filename)
         {
             if (filename.Contains("_Target_"))
-                return FirmwareType.Target;
+                return FirmwareType.Controller;
 
             if (filename.Contains("_Bootloader_"))
                 return FirmwareType.Bootloader;
@@ -35,7 +35,7 @@ namespace NodeV2.Services.Firmware
             if (filename.Contains("_BluetoothLE_"))
                 return FirmwareType.Bluetooth;
 
-            return FirmwareType.Application;
+            return FirmwareType.Controller;
         }
         /// <summary>
         /// Takes the two digit pairs before the .efi or .gbl extension, e.g. "X_01_07.gbl" gives
