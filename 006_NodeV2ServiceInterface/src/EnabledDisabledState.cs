@@ -9,6 +9,7 @@ namespace NodeV2.Service.Interface
         Disabled,
         Disabling,
         Enabling,
-        Enabled
+        Enabled,
+        NotPresent
     }
 }
