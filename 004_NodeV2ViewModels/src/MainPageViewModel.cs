@@ -1,5 +1,4 @@
 using NodeV2.Language;
-using NodeV2.ViewModels;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
 

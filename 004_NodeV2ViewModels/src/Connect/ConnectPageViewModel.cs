@@ -5,7 +5,6 @@ using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Interfaces;
 using NodeV2.ViewModels.More;
-using NodeV2.ViewModels.Passcode;
 using NodeV2.ViewModels.Services;
 using NodeV2.ViewModels.Settings;
 using Plugin.Permissions.Abstractions;
@@ -272,7 +271,7 @@ namespace NodeV2.ViewModels.Connect
             return true;
         }
 
-        public bool IsBluetoothEnabled => _adapter.CurrentState.Value == EnabledDisabledState.On;
+        public bool IsBluetoothEnabled => _adapter.CurrentState.Value == EnabledDisabledState.Enabled;
 
         public int ScanTimeRemaining
         {

@@ -3,18 +3,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using FluentValidation.Validators;
 using NodeV2.Language;
-using NodeV2.Services;
 using NodeV2.Services.BLE;
 using NodeV2.Service.Interface;
 using NodeV2.Utilities;
 using NodeV2.ViewModels.Dashboard;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
-using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
-using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using INavigationService = NodeV2.ViewModels.Infrastructure.INavigationService;
 
@@ -123,7 +119,7 @@ namespace NodeV2.ViewModels.Connect
             if (_deviceStateManager.Connection == null)
             {
                 await NavigationService.PopModalAsync(true);
-                await NavigationService.SwitchTabPageAsync<ConnectPageViewModel>(null);
+                await NavigationService.SwitchTabPageAsync<ConnectPageViewModel>();
                 return;
             }
 
@@ -164,16 +160,16 @@ namespace NodeV2.ViewModels.Connect
 
                 await CallDeviceAsync(async () =>
                 {
-                    SetFirmwareUpdateStatus(FirmwareUpdateState.Flashing);
+                    SetFirmwareUpdateStatus(FirmwareUpdateState.Uploading);
                     try
                     {
-                        if (updateInfo.FirmwareType == FirmwareType.BluetoothRadio)
+                        if (updateInfo.FirmwareType == FirmwareType.Bluetooth)
                         {
-                            // After a Bluetooth radio update the status becomes Flashed; for the
+                            // After a Bluetooth radio update the status becomes Installing; for the
                             // other types it becomes Rebooting. Both paths then go through the
                             // same disconnect and reconnect.
                             await deviceCommunication.UpdateBluetoothFirmwareAsync(file, cancelSource.Token);
-                            SetFirmwareUpdateStatus(FirmwareUpdateState.Flashed);
+                            SetFirmwareUpdateStatus(FirmwareUpdateState.Installing);
 
                         }
                         else
@@ -197,11 +193,11 @@ namespace NodeV2.ViewModels.Connect
                     // reached again. Restoring settings comes later, in HandleResponseAsync.
                     var connected = await PostFirmwareDisconnectAndReconnect(deviceCommunication);
                     FirmwareUpdateResult = connected ? FirmwareUpdateResult.Success : 
-                                                       FirmwareUpdateResult.FailedToReconnect;
+                                                       FirmwareUpdateResult.UnableToReconnect;
                 }, _deviceStateManager.Connection?.Device);
 
                 // The result is passed by value, but HandleResponseAsync then reads the property
-                // again, because RestoreAsync may change it to Reverted.
+                // again, because RestoreAsync may change it to UnableToRestore.
                 success = await HandleResponseAsync(updateInfo.FirmwareType, FirmwareUpdateResult);
                 if (!success)
                 {
@@ -244,7 +240,7 @@ namespace NodeV2.ViewModels.Connect
         }
 
         /// <summary>
-        /// Only Controller and Bootloader map to a service; BluetoothRadio goes through its own
+        /// Only Controller and Bootloader map to a service; Bluetooth goes through its own
         /// call and never reaches this method. Any other type throws.
         /// </summary>
         private Guid GetServiceGuidfromFirmwareType(FirmwareType firmwareType)
@@ -282,7 +278,7 @@ namespace NodeV2.ViewModels.Connect
                             await _deviceStateManager.ReadPartAsync<ControllerWrapper>(Commands.ReadController);
                         }, _deviceStateManager.Connection?.Device);
 
-                        // Checked again because RestoreAsync may have set Reverted. In that case
+                        // Checked again because RestoreAsync may have set UnableToRestore. In that case
                         // no success alert is shown, yet true is still returned.
                         if (FirmwareUpdateResult == FirmwareUpdateResult.Success)
                         {
@@ -292,7 +288,7 @@ namespace NodeV2.ViewModels.Connect
                                                                 firmwareType.ToString());
                         }
                         return true;
-                    case FirmwareUpdateResult.FailedToReconnect:
+                    case FirmwareUpdateResult.UnableToReconnect:
                         await _dialogService.ShowAlertAsync("ErrorTitle",
                                                             "FirmwareReconnectFailureMessage",
                                                             "Ok");
@@ -330,7 +326,7 @@ namespace NodeV2.ViewModels.Connect
         {
             await NavigationService.PopModalAsync(true);
             if (success)
-                await NavigationService.SwitchTabPageAsync<DashboardPageViewModel>(null);
+                await NavigationService.SwitchTabPageAsync<DashboardPageViewModel>();
         }
 
         private void OnUploadFirmwareProgress(TransferProgress obj)
@@ -352,7 +348,7 @@ namespace NodeV2.ViewModels.Connect
 
         private void SetFirmwareUpdateStatus(FirmwareUpdateState state)
         {
-            // The resource key is built from the enum name, e.g. "FirmwareUpdateStateFlashing", so
+            // The resource key is built from the enum name, e.g. "FirmwareUpdateStateUploading", so
             // renaming an enum member needs a matching key.
             FirmwareUpdateStatus = _translationService.Translate($"FirmwareUpdateState{state}");
         }
@@ -374,11 +370,11 @@ namespace NodeV2.ViewModels.Connect
                 {
                     await _deviceStateManager.UpdateAsync(Commands.MainRestoreCommand(commandModel,
                         (long)DateTimeExtensions.ToUnixTimestamp(DateTime.Now)));
-                    await _deviceStateManager.UpdateAsync(new Program1<Program>(commandModel.Program_A));
+                    await _deviceStateManager.UpdateAsync(DeviceProperty.Program_A(commandModel.Program_A));
 
-                    await _deviceStateManager.UpdateAsync(new Program2<Program>(commandModel.Program_B));
+                    await _deviceStateManager.UpdateAsync(DeviceProperty.Program_B(commandModel.Program_B));
 
-                    await _deviceStateManager.UpdateAsync(new Program3<Program>(commandModel.Program_C));
+                    await _deviceStateManager.UpdateAsync(DeviceProperty.Program_C(commandModel.Program_C));
 
                     await _deviceStateManager.UpdateAsync(Commands.RestoreAllStations(commandModel.Controller.StationCount,
                         new Station[]
@@ -392,10 +388,10 @@ namespace NodeV2.ViewModels.Connect
             }
             catch (Exception)
             {
-                // A failed restore is reported as Reverted and the page is popped. This is a
+                // A failed restore is reported as UnableToRestore and the page is popped. This is a
                 // normal pop, separate from the modal pop done later in
                 // CompleteFirmwareUpdateProcessAsync.
-                FirmwareUpdateResult = FirmwareUpdateResult.Reverted;
+                FirmwareUpdateResult = FirmwareUpdateResult.UnableToRestore;
                 await _dialogService.ShowAlertAsync("ErrorTitle",
                     "FirmwareRestoreFailureMessage",
                     "Ok");

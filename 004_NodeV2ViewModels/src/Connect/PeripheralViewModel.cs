@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using NodeV2.Language;
 using NodeV2.Service.Interface;
@@ -247,7 +246,7 @@ namespace NodeV2.ViewModels.Connect
 		/// <summary>
 		/// Gets a value indicating whether the bluetooth adapter is enabled
 		/// </summary>
-		public bool IsBluetoothEnabled => _communicationAdapter.CurrentState.Value == EnabledDisabledState.On;
+		public bool IsBluetoothEnabled => _communicationAdapter.CurrentState.Value == EnabledDisabledState.Enabled;
 
 		/// <summary>
 		/// Gets a value indicating whether an image is available.
@@ -473,7 +472,7 @@ namespace NodeV2.ViewModels.Connect
 		{
 			if (IsBluetoothEnabled == false)
 			{
-				await _dialogService.ShowAlertAsync("WarningTitle", "CanNotConnectBluetoothOff");
+				await _dialogService.ShowAlertAsync("WarningTitle", "CanNotConnectBluetoothOff", "Ok");
 				return;
 			}
 

@@ -32,7 +32,7 @@ namespace NodeV2.ViewModels.Dashboard
                 SetProperty(ref _runningTimeInSeconds, value);
                 // The display text is rebuilt from the seconds on every set, in minutes-based
                 // units with at most three units shown.
-                RunningTime = _translationService.TranslateSecondsMultipleUnits(RunningTimeInSeconds, TimeUnits.Minutes, true, maxTimeUnits: 3);
+                RunningTime = _translationService.TranslateSecondsMultipleUnits(RunningTimeInSeconds, TimeUnits.Minutes, true, maxUnits: 3);
             }
         }
     }

@@ -15,7 +15,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -139,7 +138,7 @@ namespace NodeV2.ViewModels.Dashboard
             RunOrStopCommand = Debouncer.CreateCommand(RunOrStopAsync);
             SuspendCommand = Debouncer.CreateCommand(SuspendAsync);
             ReadLogsCommand = Debouncer.CreateCommand(ReadLogsAsync);
-            SelectStationCommand = Debouncer.CreateCommand<object>(SelectStation);
+            SelectStationCommand = Debouncer.CreateCommand(SelectStation);
             MyCalCommand = Debouncer.CreateCommand(MyCalAsync);
 
             // Set the initial polling interval.
@@ -248,7 +247,7 @@ namespace NodeV2.ViewModels.Dashboard
             get
             {
                 // Check if ControllerState is not idle
-                var currentControllerState = ControllerState.idle;
+                var currentControllerState = ControllerState.Idle;
                 var current = _deviceStateManager?.Current;
                 if (current is not null)
                 {
@@ -270,7 +269,7 @@ namespace NodeV2.ViewModels.Dashboard
                 // also be out of idle.
                 return State == ControllerViewState.Running ||
                     State == ControllerViewState.ManualRun ||
-                    ((CurrentRunningStationNumber > 0) && (currentControllerState != ControllerState.idle));
+                    ((CurrentRunningStationNumber > 0) && (currentControllerState != ControllerState.Idle));
             }
         }
 
@@ -581,8 +580,8 @@ namespace NodeV2.ViewModels.Dashboard
 
                 lastRunTime = _translationService.Translate(
                     "LastRunStationNameLabel",
-                    _nameHelper.GetStationNameByIndex(lastRun.Station, captitalize: false),
-                    _translationService.TranslateSecondsMultipleUnits(lastRun.RunTime, forceTimeUnit: TimeUnits.Minutes),
+                    _nameHelper.GetStationNameByIndex(lastRun.Station),
+                    _translationService.TranslateSecondsMultipleUnits(lastRun.RunTime, defaultTimeUnit: TimeUnits.Minutes),
                     date,
                     time);
             }
@@ -659,9 +658,7 @@ namespace NodeV2.ViewModels.Dashboard
             // A Clik-interrupted program state with no station found running means the program is
             // paused by a sensor, so no countdown toast is shown.
             bool isProgramRunningAndClikDelayOrOtherTriggerActive = ((CurrentRunningStationNumber == 0) &&
-                (controllerState == ControllerState.programAClickInterrupted ||
-                controllerState == ControllerState.rainClikInterrupted ||
-                controllerState == ControllerState.programCClickInterrupted));
+                controllerState == ControllerState.RainOff);
 
             // runningStation only ever has state 2 or 3, so this is false whenever a station was
             // found; it is false too when none was found.
@@ -1070,7 +1067,7 @@ namespace NodeV2.ViewModels.Dashboard
         // SetControllerStateAuto implements the logic for determining if the displayed state is simply auto.
         private bool SetControllerStateAuto(CommandModel readResult)
         {
-            if (readResult.State.ControllerState == (int)ControllerState.idle)
+            if (readResult.State.ControllerState == (int)ControllerState.Idle)
             {
                 State = ControllerViewState.Auto;
                 StateSubtext = "";
@@ -1092,24 +1089,24 @@ namespace NodeV2.ViewModels.Dashboard
             // is set as the first part of the state subtext.
             Program program = null;
             bool caseImplyRunning = false;
-            if (controllerState == ControllerState.programARunning || controllerState == ControllerState.programBRunning || controllerState == ControllerState.programCRunning)
+            if (controllerState == ControllerState.ProgramARunning || controllerState == ControllerState.ProgramBRunning || controllerState == ControllerState.ProgramCRunning)
             {
                 State = ControllerViewState.Running;
                 caseImplyRunning = true;
 
-                if (controllerState == ControllerState.programARunning)
+                if (controllerState == ControllerState.ProgramARunning)
                 {
                     StateSubtext = _nameHelper.GetProgramNameByIndex(0);
                     program = readResult.Program_A;
                 }
 
-                if (controllerState == ControllerState.programBRunning)
+                if (controllerState == ControllerState.ProgramBRunning)
                 {
                     StateSubtext = _nameHelper.GetProgramNameByIndex(1);
                     program = readResult.Program_B;
                 }
 
-                if (controllerState == ControllerState.programCRunning)
+                if (controllerState == ControllerState.ProgramCRunning)
                 {
                     StateSubtext = _nameHelper.GetProgramNameByIndex(2);
                     program = readResult.Program_C;
@@ -1137,8 +1134,8 @@ namespace NodeV2.ViewModels.Dashboard
                             var station = _deviceStateManager.Current.Stations()[i];
                             var timeSuffix =
                                 _translationService.Translate("TimeRemainingSuffix",
-                                    _translationService.TranslateSecondsMultipleUnits(station.Soak, timeUnits: TimeUnits.Minutes));
-                            soakingStationNames.Add(_nameHelper.GetStationNameByIndex(i, captitalize: false) + timeSuffix);
+                                    _translationService.TranslateSecondsMultipleUnits(station.Soak, defaultTimeUnit: TimeUnits.Minutes));
+                            soakingStationNames.Add(_nameHelper.GetStationNameByIndex(i) + timeSuffix);
                         }
                     }
 
@@ -1192,10 +1189,10 @@ namespace NodeV2.ViewModels.Dashboard
                         var timeToTranslate = CalculationService.ToCappedAdjustedTime((int)timeSeconds, seasonAdjustment, TimeSpan.FromHours(24));
                         timeSuffix = _translationService.Translate(
                             "TimeRemainingSuffix",
-                            _translationService.TranslateSecondsMultipleUnits(timeToTranslate, timeUnits: TimeUnits.Minutes));
+                            _translationService.TranslateSecondsMultipleUnits(timeToTranslate, defaultTimeUnit: TimeUnits.Minutes));
                     }
 
-                    StateSubtext += pmvEnabled + _nameHelper.GetStationNameByIndex(i, captitalize: false) + timeSuffix;
+                    StateSubtext += pmvEnabled + _nameHelper.GetStationNameByIndex(i) + timeSuffix;
 
                     return true;
                 }
@@ -1212,7 +1209,7 @@ namespace NodeV2.ViewModels.Dashboard
             var controllerState = (ControllerState)readResult.State.ControllerState;
 
             // "system off" is the user-friendly term (instead of default term "day off"
-            if (controllerState == ControllerState.systemOff || controllerState == ControllerState.systemOffForTheMoment)
+            if (controllerState == ControllerState.SystemOff || controllerState == ControllerState.ProgrammableOff)
             {
                 State = ControllerViewState.SystemOff;
 
@@ -1258,7 +1255,7 @@ namespace NodeV2.ViewModels.Dashboard
                 // From xamluidesign.md:
                 // Applies to: LCC1, LCC2, LCR
                 // For example: Suspended by RainClik sensor
-                if (controllerState == ControllerState.rainClikInterrupted)
+                if (controllerState == ControllerState.RainOff)
                 {
                     StateSubtext = _translationService.Translate("DashboardRainClikSensorActive");
                     return true;
@@ -1286,7 +1283,7 @@ namespace NodeV2.ViewModels.Dashboard
 
                     var delayTimeText =
                         _translationService.TranslateSecondsSingleUnit(delaySeconds,
-                            anyPrecisionSpecification: false);
+                            roundUp: false);
 
                     StateSubtext += _translationService.Translate("TimeRemainingSuffix", _translationService.Translate("Remaining", delayTimeText));
                     return true;
@@ -1300,15 +1297,15 @@ namespace NodeV2.ViewModels.Dashboard
         private bool SetControllerStateManualRun(CommandModel readResult)
         {
             var controllerState = (ControllerState)readResult.State.ControllerState;
-            if (controllerState == ControllerState.manualSingleStationStarting ||
-                controllerState == ControllerState.manualAllStationsStarting ||
-                controllerState == ControllerState.programA ||
-                controllerState == ControllerState.programB ||
-                controllerState == ControllerState.programC)
+            if (controllerState == ControllerState.ManualStation ||
+                controllerState == ControllerState.ManualRunAll ||
+                controllerState == ControllerState.ManualProgramA ||
+                controllerState == ControllerState.ManualProgramB ||
+                controllerState == ControllerState.ManualProgramC)
             {
                 var runningStation = readResult.StationStates().FirstOrDefault(ss => ss.State == 3);
 
-                if (controllerState == ControllerState.manualAllStationsStarting)
+                if (controllerState == ControllerState.ManualRunAll)
                 {
                     StateSubtext = _translationService.Translate("RunningAll");
                     // The all-stations total is the requested per-station time times the station
@@ -1316,33 +1313,33 @@ namespace NodeV2.ViewModels.Dashboard
                     var totalRemaining = ManualRunTimeSeconds * readResult.Controller.StationCount;
                     StateSubtext += _translationService.Translate(
                         "TimeRemainingSuffix",
-                        _translationService.TranslateSecondsMultipleUnits(totalRemaining, timeUnits: TimeUnits.Minutes));
+                        _translationService.TranslateSecondsMultipleUnits(totalRemaining, defaultTimeUnit: TimeUnits.Minutes));
                 }
                 else
                 {
-                    if (controllerState == ControllerState.programA)
+                    if (controllerState == ControllerState.ManualProgramA)
                     {
                         StateSubtext = _translationService.Translate("ProgramALabel");
                         int programARunTime = CalculationService.GetProgramRunTimeInSeconds(readResult, 'A', true);
                         StateSubtext += _translationService.Translate("TimeRemainingSuffix",
                             _translationService.TranslateSecondsMultipleUnits(
-                                programARunTime, timeUnits: TimeUnits.Minutes));
+                                programARunTime, defaultTimeUnit: TimeUnits.Minutes));
                     }
-                    else if (controllerState == ControllerState.programB)
+                    else if (controllerState == ControllerState.ManualProgramB)
                     {
                         StateSubtext = _translationService.Translate("ProgramBLabel");
                         int programBRunTime = CalculationService.GetProgramRunTimeInSeconds(readResult, 'B', true);
                         StateSubtext += _translationService.Translate("TimeRemainingSuffix",
                             _translationService.TranslateSecondsMultipleUnits(
-                                programBRunTime, timeUnits: TimeUnits.Minutes));
+                                programBRunTime, defaultTimeUnit: TimeUnits.Minutes));
                     }
-                    else if (controllerState == ControllerState.programC)
+                    else if (controllerState == ControllerState.ManualProgramC)
                     {
                         StateSubtext = _translationService.Translate("ProgramCLabel");
                         int programCRunTime = CalculationService.GetProgramRunTimeInSeconds(readResult, 'C', true);
                         StateSubtext += _translationService.Translate("TimeRemainingSuffix",
                             _translationService.TranslateSecondsMultipleUnits(
-                                programCRunTime, timeUnits: TimeUnits.Minutes));
+                                programCRunTime, defaultTimeUnit: TimeUnits.Minutes));
                     }
                     else if (runningStation != null) // Don't show a name if overlapping stations are watering
                     {
@@ -1355,10 +1352,10 @@ namespace NodeV2.ViewModels.Dashboard
                             pmvEnabled = _translationService.Translate("PmvPrefix");
                         }
 
-                        StateSubtext = pmvEnabled + _nameHelper.GetStationNameByIndex(runningStation.Number - 1, captitalize: false);
+                        StateSubtext = pmvEnabled + _nameHelper.GetStationNameByIndex(runningStation.Number - 1);
                     }
 
-                    if (controllerState == ControllerState.manualSingleStationStarting &&
+                    if (controllerState == ControllerState.ManualStation &&
                         runningStation?.Remaining > 0)
                     {
                         // A manual run started elsewhere leaves ManualRunTimeSeconds at zero, so
@@ -1371,7 +1368,7 @@ namespace NodeV2.ViewModels.Dashboard
 
                         var timeRemainingText =
                             _translationService.TranslateSecondsMultipleUnits(
-                                ManualRunTimeSeconds, timeUnits: TimeUnits.Minutes);
+                                ManualRunTimeSeconds, defaultTimeUnit: TimeUnits.Minutes);
 
                         StateSubtext += _translationService.Translate(
                             "TimeRemainingSuffix",

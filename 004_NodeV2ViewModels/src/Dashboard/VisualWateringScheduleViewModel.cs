@@ -1,5 +1,6 @@
 using NodeV2.Language;
 using NodeV2.Service.Interface;
+using NodeV2.ViewModels.Constants;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Services;

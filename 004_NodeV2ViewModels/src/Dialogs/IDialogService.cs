@@ -38,7 +38,7 @@ namespace NodeV2.ViewModels.Dialogs
         Task ShowActionSheetAsync(string titleResourceId,
             string cancelResourceId,
             Dictionary<string, Action> resourceIdActionPair,
-            (string destroy, Action)? destroyResourceIdActionPair = null);
+            (string resourceId, Action action)? destroyResourceIdActionPair = null);
         
         string CurrentDialogTitle { get; set; }
         /// <summary>

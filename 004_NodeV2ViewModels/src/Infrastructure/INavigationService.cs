@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using XLabs.Ioc;
 
-using Xamarin.Forms;
 
 namespace NodeV2.ViewModels.Infrastructure
 {

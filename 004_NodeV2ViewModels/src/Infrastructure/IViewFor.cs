@@ -1,5 +1,9 @@
 namespace NodeV2.ViewModels.Infrastructure
 {
+    public interface IViewFor
+    {
+    }
+
     /// <summary>
     /// Binds a view to its page view model type.
     /// </summary>

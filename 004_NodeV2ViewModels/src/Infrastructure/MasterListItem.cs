@@ -1,5 +1,9 @@
 namespace NodeV2.ViewModels.Infrastructure
 {
+    public interface IMasterListItem<T> where T : class, IPageViewModel
+    {
+    }
+
     /// <summary>
     /// Holds only a display name for a master list entry; T limits it to page view model types.
     /// </summary>

@@ -164,8 +164,8 @@ namespace NodeV2.ViewModels.Infrastructure
 
         public static string TranslateDurationAndTimeUnit(this ITranslationService service, int duration, TimeUnits timeUnit)
         {
-            // Off ignores the duration.
-            if (timeUnit == TimeUnits.Off)
+            // Unknown, the no-reminder unit, shows Off and ignores the duration.
+            if (timeUnit == TimeUnits.Unknown)
             {
                 return service.Translate("Off");
             }

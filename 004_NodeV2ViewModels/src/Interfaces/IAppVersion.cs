@@ -1,5 +1,3 @@
-using System;
-
 namespace NodeV2.ViewModels.Interfaces
 {
     /// <summary>

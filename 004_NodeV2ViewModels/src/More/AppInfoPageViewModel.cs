@@ -4,7 +4,6 @@ using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Interfaces;
 using NodeV2.ViewModels.Services;
 using System;
-using Essential.Interfaces.MessageInterfaces;
 using NodeV2.Service.Interface;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using System;
 using System.Diagnostics;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Dialogs;

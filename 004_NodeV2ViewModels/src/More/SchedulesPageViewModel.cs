@@ -1,8 +1,6 @@
-using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using NodeV2.ViewModels.Infrastructure;
-using NodeV2.Utilities.Table;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Services;
 using NodeV2.Service.Interface;
@@ -105,7 +103,7 @@ namespace NodeV2.ViewModels.More
         /// </summary>
         private async System.Threading.Tasks.Task DeleteAllSchedules()
         {
-            var result = await DialogService.ShowPromptAsync(messageTag: "DeleteAllSchedulesMessage", positiveTag: "Yes", negativeTag: "No");
+            var result = await DialogService.ShowUntitledPromptAsync("DeleteAllSchedulesMessage", "Yes", "No");
             if (result)
             {
                 await _copyProgramService.DeleteAllSchedules();
@@ -119,8 +117,8 @@ namespace NodeV2.ViewModels.More
         private async System.Threading.Tasks.Task DeleteSchedule(object schedule)
         {
             var scheduleListItem = (ScheduleListItem)schedule;
-            var result = await DialogService.ShowPromptAsync(messageTag: "DeleteSingleScheduleMessage", positiveTag: "Yes", negativeTag: "No",
-                body: (translatedBody) => string.Format(translatedBody, scheduleListItem.Name));
+            var result = await DialogService.ShowUntitledPromptAsync("DeleteSingleScheduleMessage", "Yes", "No",
+                getMessage: (translatedBody) => string.Format(translatedBody, scheduleListItem.Name));
             if (result)
             {
                 await _copyProgramService.DeleteScheduleById(scheduleListItem.Id);
@@ -135,7 +133,7 @@ namespace NodeV2.ViewModels.More
         private async System.Threading.Tasks.Task SavedSchedules(object schedule)
         {
             var scheduleListItem = (ScheduleListItem)schedule;
-            var result = await DialogService.ShowPromptAsync("ScheduleImportTitle", "ScheduleImportMessage", "ImportButton", "Cancel", body: (translatedBody) => string.Format(translatedBody, scheduleListItem.Name));
+            var result = await DialogService.ShowPromptAsync("ScheduleImportTitle", "ScheduleImportMessage", "ImportButton", "Cancel", getMessage: (translatedBody) => string.Format(translatedBody, scheduleListItem.Name));
             if (result)
             {
                 await CallDeviceAsync(async () =>

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using NodeV2.Language;
 using NodeV2.ViewModels.Enums;
 

@@ -11,10 +11,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using NodeV2.Language;
-using NodeV2.Service;
 using NodeV2.ViewModels.Dialogs;
 using Xamarin.Forms;
-using CommandModel = NodeV2.Service.Interface.CommandModel;
 
 namespace NodeV2.ViewModels.Schedule
 {
@@ -90,7 +88,7 @@ namespace NodeV2.ViewModels.Schedule
 
                 editStation.UnAdjustedRunTime = TimeSpan.FromSeconds(SelectedNumberOfSeconds.Value);
                 // The adjusted time is only for display; UnAdjustedRunTime is what gets saved.
-                var adjustedRunTimeInSeconds = SelectedNumberOfSeconds.Value.ToCappedAdjustedTime(_seasonalAdjust);
+                var adjustedRunTimeInSeconds = SelectedNumberOfSeconds.Value.ToSingleStationCappedAdjustedTime(_seasonalAdjust);
                 editStation.Time = TimeSpan.FromSeconds(adjustedRunTimeInSeconds).ToString("g");
 
                 StationRunTimes.Insert(StationNumber - 1, editStation);

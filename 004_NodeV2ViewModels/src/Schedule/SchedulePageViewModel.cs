@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using NodeV2.Language;
+using NodeV2.Language.Resources;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Enums;
 using NodeV2.ViewModels.Infrastructure;
@@ -380,7 +381,7 @@ namespace NodeV2.ViewModels.Schedule
             LastEditDate = !isBelowCurrentFirmware ? _translationService.Translate(nameof(AppResources.SchedulePageLastEditedDate), lastUpdateDate.ToString("ddd, MMM d, yyyy"), _translationService.TranslateTime(lastUpdateDate, _deviceInfoService.Is24HourClock)) : _translationService.Translate(nameof(AppResources.FirmwareUpdateTitle));
             // The last-edit text and the last-sync text are joined with a blank line between them
             // in one dialog.
-            await _dialogService.ShowBasicDialogInternalAsync(_translationService.Translate(nameof(AppResources.ScheduleInfoButton)), LastEditDate + "\n\n" + LastSyncDate, _translationService.Translate(nameof(AppResources.Ok)));
+            await _dialogService.ShowBasicDialogInternalAsync(_translationService.Translate(nameof(AppResources.ScheduleInfoButton)), LastEditDate + "\n\n" + LastSyncDate, _translationService.Translate(nameof(AppResources.Ok)), null);
         }
 
         async Task WaterDaysEditAsync()

@@ -1,6 +1,5 @@
 namespace NodeV2.ViewModels.Schedule
 {
-    using System;
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;

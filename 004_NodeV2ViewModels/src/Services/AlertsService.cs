@@ -54,7 +54,7 @@ namespace NodeV2.ViewModels.Services
                 AlertViewModel batteryChangeViewModel;
                 if (device.BatteryChangeDate != null &&
                    device.BatteryReminderDuration != 0 &&
-                   device.BatteryReminderTimeUnit != TimeUnits.None)
+                   device.BatteryReminderTimeUnit != TimeUnits.Unknown)
                 {
                     Trace.WriteLine($"Checking reminder {device.BatteryChangeDate.Value} {device.BatteryReminderDuration} {device.BatteryReminderTimeUnit}");
                     var reminderDate = AddDuration(
@@ -65,7 +65,7 @@ namespace NodeV2.ViewModels.Services
                     // alerts from 1 June.
                     if (reminderDate <= today)
                     {
-                        var timeUnitName = _translationService.Translate(device.BatteryReminderTimeUnit.GetTimeUnitTranslationName());
+                        var timeUnitName = _translationService.Translate(device.BatteryReminderTimeUnit.GetTimeUnitTranslationName(false, device.BatteryReminderDuration > 1));
                         batteryChangeViewModel = new AlertViewModel
                         {
                             DeviceId = device.DeviceId,

@@ -5,6 +5,7 @@ using NodeV2.Service.Interface;
 using NodeV2.Services;
 using NodeV2.Utilities;
 using NodeV2.ViewModels.Enums;
+using ScheduleType = NodeV2.ViewModels.Schedule.WaterScheduleType;
 
 namespace NodeV2.ViewModels.Services
 {
@@ -64,7 +65,7 @@ namespace NodeV2.ViewModels.Services
             return Math.Min(MaxDailyWateringSeconds, dailyWateringSeconds);
         }
 
-        public static (int programADailyWateringTime, int programBDailyWateringTime, int programCDailyWateringTime)
+        public static (int totalSecondsPrA, int totalSecondsPrB, int totalSecondsPrC)
             GetTodaysWateringTime(CommandModel readResult)
         {
             // A controller that is off waters nothing today, whatever the programs hold.
@@ -122,13 +123,13 @@ namespace NodeV2.ViewModels.Services
 
             switch ((ScheduleType)programData.ScheduleType)
             {
-                case ScheduleType.WeekDays:
+                case ScheduleType.Day:
                     startTime = GetDaysOfWeekStartDateTime(programData, now, ref startDate);
                     break;
                 case ScheduleType.OddEven:
                     startTime = GetNextOddEvenStartDateTime(programData, now, ref startDate);
                     break;
-                case ScheduleType.Intervals:
+                case ScheduleType.Interval:
                     startTime = GetNextIntervalStartDateTime(programData, now, ref startDate);
                     break;
                 default:
@@ -164,7 +165,7 @@ namespace NodeV2.ViewModels.Services
             double count = 0;
             switch (program.ScheduleType)
             {
-                case (int)ScheduleType.WeekDays:
+                case (int)ScheduleType.Day:
                     var days = program.ScheduleDays % 128;
                     // The flag enum's string lists one name per set bit, so splitting on commas
                     // counts the watering days per week.
@@ -174,7 +175,7 @@ namespace NodeV2.ViewModels.Services
                     // Odd or even days water about every other day, taken as 3.5 days a week.
                     count = 3.5;
                     break;
-                case (int)ScheduleType.Intervals:
+                case (int)ScheduleType.Interval:
                     // Interval days per week, such as 7 / 3 ≈ 2.33. A zero interval gives
                     // infinity, which is treated as no watering.
                     count = (7 / (float)program.IntervalDayCount);
@@ -210,11 +211,11 @@ namespace NodeV2.ViewModels.Services
 
             switch ((ScheduleType)programData.ScheduleType)
             {
-                case ScheduleType.WeekDays:
+                case ScheduleType.Day:
                     return GetWateringDaysOfWeek(programData).Contains(today.GetTodayDaysOfWeek());
                 case ScheduleType.OddEven:
                     return IsTodayOddEvenWateringDay(programData, today);
-                case ScheduleType.Intervals:
+                case ScheduleType.Interval:
                     return IsTodayAnIntervalWateringDay(programData, today);
                 default:
                     // Any schedule type outside the three known ones throws here instead of being

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -10,7 +9,6 @@ using NodeV2.Service.Interface;
 using NodeV2.ViewModels.Connect;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
-using Xamarin.Forms.Internals;
 
 namespace NodeV2.ViewModels.Services
 {

@@ -14,7 +14,7 @@ namespace NodeV2.ViewModels.Services
         {
             Trace.WriteLine($"NODEV2TRACE:GetDeviceVersionIfNeedsUpgrade: firmwareFileVersionString=" + firmwareFileVersionString);
             string deviceVersionString = null;
-            if (firmwareType == FirmwareType.BootLoader)
+            if (firmwareType == FirmwareType.Bootloader)
             {
                 // An unrecognised firmware type leaves the string null, which fails the parse
                 // below and returns null.
@@ -26,7 +26,7 @@ namespace NodeV2.ViewModels.Services
                 deviceVersionString = deviceStateManager.Current?.Controller.BluetoothVersion;
             }
 
-            if (firmwareType == FirmwareType.Main)
+            if (firmwareType == FirmwareType.Controller)
             {
                 deviceVersionString = deviceStateManager.Current?.Controller.Version;
             }

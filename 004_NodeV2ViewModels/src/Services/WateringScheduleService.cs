@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NodeV2.Services;
-using NodeV2.Services.Data;
 using NodeV2.Utilities;
 using NodeV2.Service.Interface;
-using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
 namespace NodeV2.ViewModels.Services

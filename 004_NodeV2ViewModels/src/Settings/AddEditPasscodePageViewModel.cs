@@ -134,7 +134,7 @@ namespace NodeV2.ViewModels.Settings
             }
             finally
             {
-                DecrementBusyCount(setBusy: false);
+                DecrementBusyCount();
                 SavePinCommand.ChangeCanExecute();
             }
         }

@@ -88,9 +88,9 @@ namespace NodeV2.ViewModels.Settings
 			// matches against this list, so it must be filled before loading.
 			ChangeReminderDurations.Clear();
 
-			// Zero with TimeUnits.None is the "no reminder" entry; SaveAsync relies on None to
+			// Zero with TimeUnits.Unknown is the "no reminder" entry; SaveAsync relies on Unknown to
 			// skip setting a change date.
-			ChangeReminderDurations.Add(new ChangeReminder(0, TimeUnits.None, _translationService));
+			ChangeReminderDurations.Add(new ChangeReminder(0, TimeUnits.Unknown, _translationService));
 			ChangeReminderDurations.Add(new ChangeReminder(1, TimeUnits.Months, _translationService));
 			ChangeReminderDurations.Add(new ChangeReminder(3, TimeUnits.Months, _translationService));
 			ChangeReminderDurations.Add(new ChangeReminder(6, TimeUnits.Months, _translationService));
@@ -134,7 +134,7 @@ namespace NodeV2.ViewModels.Settings
 
 				// The battery change date is set only once, when a real reminder is first chosen,
 				// so later interval changes keep counting from the original date.
-				if (SelectedReminder.TimeUnit != TimeUnits.None && !dbdevice.BatteryChangeDate.HasValue)
+				if (SelectedReminder.TimeUnit != TimeUnits.Unknown && !dbdevice.BatteryChangeDate.HasValue)
 					dbdevice.BatteryChangeDate = DateTime.Now;
 
 				Trace.WriteLine($"SAVING BATTERY CHANGE REMINDER {dbdevice.BatteryChangeDate} {SelectedReminder.Duration} {SelectedReminder.TimeUnit}");

@@ -1,4 +1,3 @@
-using System;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.Language;

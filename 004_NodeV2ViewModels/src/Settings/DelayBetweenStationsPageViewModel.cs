@@ -83,8 +83,8 @@ namespace NodeV2.ViewModels.Settings
 
         public string SelectValueBetweenText =>
             _translationService.Translate("SettingsSelectValueBetween",
-                 _translationService.TranslateSecondsMultipleUnits(MinimumTimeInSeconds, TimeUnits.TimeUnitsMinutes),
-                 _translationService.TranslateSecondsMultipleUnits(MaximumTimeInSeconds, TimeUnits.TimeUnitsMinutes));
+                 _translationService.TranslateSecondsMultipleUnits(MinimumTimeInSeconds, TimeUnits.Minutes),
+                 _translationService.TranslateSecondsMultipleUnits(MaximumTimeInSeconds, TimeUnits.Minutes));
 
         public override async Task NavigatedToAsync()
         {

@@ -54,8 +54,8 @@ namespace NodeV2.ViewModels.Settings
 
         public string SetManualRunTimeText => _translationService.Translate(
             "SettingsSetManualRunTime",
-            _translationService.TranslateSecondsMultipleUnits(MinimumTimeInSeconds, TimeUnits.TimeUnitsMinutes),
-            _translationService.TranslateSecondsMultipleUnits(MaximumTimeInSeconds, TimeUnits.TimeUnitsMinutes));
+            _translationService.TranslateSecondsMultipleUnits(MinimumTimeInSeconds, TimeUnits.Minutes),
+            _translationService.TranslateSecondsMultipleUnits(MaximumTimeInSeconds, TimeUnits.Minutes));
 
         public override Task NavigatedToAsync()
         {

@@ -1,7 +1,5 @@
-using NodeV2.Interfaces;
 using NodeV2.Language;
 using NodeV2.Service.Interface;
-using NodeV2.Service.Interface.Exceptions;
 using NodeV2.Utilities;
 using NodeV2.ViewModels.Connect;
 using NodeV2.ViewModels.Dashboard;
@@ -14,7 +12,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using XamarinUniversity.Infrastructure;
 

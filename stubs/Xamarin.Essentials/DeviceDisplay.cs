@@ -1,0 +1,25 @@
+// Stands in for Xamarin.Essentials.DeviceDisplay (whose netstandard build throws): this machine has no screen
+// lock, so KeepScreenOn only holds the value the app set. The main display is the phone screen of the headless
+// Forms device (1080 x 1920 pixels).
+namespace Xamarin.Essentials
+{
+    public static class DeviceDisplay
+    {
+        public static bool KeepScreenOn { get; set; }
+
+        public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(1080, 1920);
+    }
+
+    public readonly struct DisplayInfo
+    {
+        public DisplayInfo(double width, double height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public double Width { get; }
+
+        public double Height { get; }
+    }
+}
