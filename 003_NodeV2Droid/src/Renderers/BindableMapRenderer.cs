@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Android.Content;
 using Android.Gms.Maps;

@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Views;
-using Android.Widget;
 using NodeV2.Views.CustomControls;
 using Xamarin.Forms.Platform.Android;
 
@@ -29,11 +28,11 @@ namespace NodeV2.Droid.Renderers
                 case Keycode.Back:
                     return KeyType.Backspace;
                 case Keycode.Enter:
-                    return KeyType.Done;
+                    return KeyType.Enter;
                 case Keycode.Del:
                     return KeyType.Backspace;
                 default:
-                    return KeyType.Unknown;
+                    return KeyType.Other;
             }
         }
     }

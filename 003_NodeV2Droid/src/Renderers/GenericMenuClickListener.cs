@@ -1,6 +1,5 @@
 using System;
 using Android.Views;
-using Java.Lang;
 
 namespace NodeV2.Droid.Renderers
 {

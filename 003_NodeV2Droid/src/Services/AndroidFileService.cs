@@ -1,5 +1,4 @@
 using System;
-using Android.App;
 using Android.Graphics;
 using Android.Media;
 using NodeV2.Service.Interface;

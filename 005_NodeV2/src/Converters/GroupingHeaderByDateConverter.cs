@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using NodeV2.Language;
-using NodeV2.Service.Interface;
 using Xamarin.Forms;
 using XLabs.Ioc;
 

@@ -1,4 +1,3 @@
-using System;
 using System.Threading.Tasks;
 using NodeV2.Language;
 using NodeV2.ViewModels.Interfaces;

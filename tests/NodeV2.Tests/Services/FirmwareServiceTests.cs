@@ -1,12 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Amazon.S3;
 using Amazon.S3.Model;
 using NodeV2.Service.Interface;
 using NodeV2.Services;
 using NodeV2.Services.Firmware;
+using S3StandIn;
 using Xunit;
 
 namespace NodeV2.Tests.Services
@@ -72,6 +76,40 @@ namespace NodeV2.Tests.Services
             finally
             {
                 Environment.SetEnvironmentVariable("NODEV2_OFFLINE", null);
+            }
+        }
+
+        [Fact]
+        public async Task S3Versions_AreListedOverPagesOfTenAndDownloadToThePhone()
+        {
+            var root = new TempFileService().Root;
+            var bucket = Directory.CreateDirectory(Path.Combine(root, "nodev2firmwareupdates")).FullName;
+            var keys = Enumerable.Range(0, 8).Select(i => $"N_Target_01_0{i}.efi")
+                .Concat(new[] { "N_Bootloader_02_00.efi", "N_Bootloader_02_01.efi", "N_BluetoothLE_10_00.gbl", "N_BluetoothLE_10_01.gbl", "readme.txt" });
+            foreach (var key in keys)
+                File.WriteAllText(Path.Combine(bucket, key), key);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            using (S3Server.Start(root, port))
+            {
+                Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", $"http://127.0.0.1:{port}");
+                try
+                {
+                    var service = new AwsS3FirmwareService(new TempFileService(), new LocalFirmwareService(new TempFileService()), new AwsS3Factory(), new TraceLog());
+
+                    var latest = await service.GetLatestFirmwareVersionsAsync();
+                    Assert.Equal(new[] { "N_BluetoothLE_10_01.gbl", "N_Bootloader_02_01.efi", "N_Target_01_07.efi" }, latest.Values.Select(f => f.Filename).OrderBy(f => f));
+
+                    var path = await service.DownloadFirmwareToPhoneAsync("N_Target_01_07.efi", CancellationToken.None);
+                    Assert.Equal("N_Target_01_07.efi", File.ReadAllText(path));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_S3", null);
+                }
             }
         }
     }

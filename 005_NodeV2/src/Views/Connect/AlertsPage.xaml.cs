@@ -1,10 +1,8 @@
-using System.Timers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodeV2.ViewModels.Connect;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.Views.UserControls;
-using NodeV2.Views.CustomControls;
 
 namespace NodeV2.Views.Connect
 {

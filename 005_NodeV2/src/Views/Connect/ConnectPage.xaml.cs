@@ -1,11 +1,5 @@
-using NodeV2.Presenters;
-using NodeV2.Resources;
-using NodeV2.Services.Interfaces;
-using NodeV2.Utilities;
 using NodeV2.ViewModels.Connect;
-using NodeV2.Views.CustomControls;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace NodeV2.Views.Connect
 {

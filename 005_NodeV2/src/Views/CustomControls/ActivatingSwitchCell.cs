@@ -1,7 +1,6 @@
 using System.Windows.Input;
 
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.TizenSpecific;
 
 namespace NodeV2.Views.CustomControls
 {

@@ -1,18 +1,11 @@
-using System.IO;
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 
-using NodeV2.Service.Interface;
-using NodeV2.Helpers;
-
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using System.Diagnostics;
-using NodeV2.ViewModels.Maps;
-using System;
 
 namespace NodeV2.Views.CustomControls
 {
@@ -220,7 +213,7 @@ namespace NodeV2.Views.CustomControls
 				Address = pin.Address,
 				Label = pin.Label,
 				Position = new Xamarin.Forms.Maps.Position(pin.Position.Latitude, pin.Position.Longitude),
-				Type = pin.Type
+				Type = (Xamarin.Forms.Maps.PinType)pin.Type
 			};
 			bindablePin.ModelPin = pin;
 			return bindablePin;

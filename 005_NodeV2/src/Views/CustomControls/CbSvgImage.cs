@@ -5,7 +5,6 @@ using NodeV2.Helpers;
 
 using NGraphics;
 using System.IO;
-using System.Reflection;
 
 using Xamarin.Forms;
 
@@ -14,26 +13,27 @@ namespace NodeV2.Views.CustomControls
 	/// <summary>
 	/// SVG image whose fill colours can all be replaced by one colour.
 	/// </summary>
-	public class CbSvgImage : SvgImage
+	public class SvgIcon : SvgImage
 	{
-		public CbSvgImage()
+		public SvgIcon()
 		{
 			// Uses the runtime type's assembly, so a subclass looks up resources in its own
 			// assembly.
 			SvgAssembly = GetType().Assembly;
 		}
 
-		public static readonly BindableProperty OverrideFillColorProperty =
+		public static readonly BindableProperty FillColorProperty =
 			BindableProperty.Create(
-				propertyName: nameof(OverrideFillColor),
+				propertyName: nameof(FillColor),
 				returnType: typeof(Color),
-				declaringType: typeof(CbSvgImage),
-				defaultValue: Color.Default);
+				declaringType: typeof(SvgIcon),
+				defaultValue: Color.Default,
+				propertyChanged: (bindable, oldValue, newValue) => ((SvgIcon)bindable).LoadSvgFromResource());
 
-		public Color OverrideFillColor
+		public Color FillColor
 		{
-			get { return (Color)GetValue(OverrideFillColorProperty); }
-			set { SetValue(OverrideFillColorProperty, value); }
+			get { return (Color)GetValue(FillColorProperty); }
+			set { SetValue(FillColorProperty, value); }
 		}
 
 		/// <summary>
@@ -42,21 +42,21 @@ namespace NodeV2.Views.CustomControls
 		/// </summary>
 		public override void LoadSvgFromResource()
 		{
-			if (SvgAssembly == null || SvgPath == null)
+			if (SvgAssembly == null || ResourceId == null)
 			{
 				return;
 			}
 
-			Stream stream = SvgAssembly.GetManifestResourceStream(SvgPath);
+			Stream stream = SvgAssembly.GetManifestResourceStream(ResourceId);
 			if (stream == null)
 			{
-				throw new System.Exception("Error retrieving " + SvgPath + " make sure Build Action is Embedded Resource");
+				throw new System.Exception("Error retrieving " + ResourceId + " make sure Build Action is Embedded Resource");
 			}
 
 			var xdoc = XElement.Load(stream);
 			// Color.Default means no override; otherwise every fill attribute in the document gets
 			// the same colour.
-			if (OverrideFillColor != Color.Default)
+			if (FillColor != Color.Default)
 			{
 				var elements = xdoc.XPathSelectElements("//*[@fill]");
 
@@ -65,7 +65,7 @@ namespace NodeV2.Views.CustomControls
 					var attr = element.Attribute("fill");
 					if (attr != null)
 					{
-						attr.Value = OverrideFillColor.GetHexString();
+						attr.Value = FillColor.GetHexString();
 					}
 				}
 			}

@@ -1,4 +1,3 @@
-using NodeV2.Service.Interface;
 using SkiaSharp;
 
 namespace NodeV2.Views.CustomControls

@@ -1,5 +1,3 @@
-using SkiaSharp;
-using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 
 namespace NodeV2.Views.CustomControls

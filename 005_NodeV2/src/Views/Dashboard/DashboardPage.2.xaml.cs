@@ -11,6 +11,10 @@ namespace NodeV2.Views.Dashboard {
 
     public partial class DashboardPage : BusyContentPage, IViewFor<DashboardPageViewModel>, IViewFor {
 
+        private DashboardPage DashboardContentPage;
+
+        private NodeV2.Views.CustomControls.StationGrid StationGrid;
+
         /// <summary>
         /// Order matters: names are registered before the layout is built.
         /// </summary>
@@ -190,7 +194,7 @@ namespace NodeV2.Views.Dashboard {
             Grid.SetColumn(wateringSwatch, 0);
             wateringSwatch.SetBinding(WateringTimeSwatch.WateringScheduleProperty, new Binding("WateringSchedule"));
             wateringSwatch.BackgroundColor = (Color)GetStaticResource("LightBackgroundColor");
-            wateringSwatch.SetValue(Layout.PaddingProperty, new Thickness(10d));
+            wateringSwatch.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(10d));
             scheduleGrid.Children.Add(wateringSwatch);
 
             var nextStartPanel = new StackLayout();
@@ -229,21 +233,12 @@ namespace NodeV2.Views.Dashboard {
             stationGrid.AutomationId = "StationGrid";
             stationGrid.SetBinding(NodeV2.Views.CustomControls.StationGrid.ItemsSourceProperty, new Binding("Stations"));
             stationGrid.BackgroundColor = (Color)GetStaticResource("LightBackgroundColor");
-            stationGrid.SetValue(Layout.PaddingProperty, new Thickness(10d, 10d, 10d, 5d));
+            stationGrid.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(10d, 10d, 10d, 5d));
             stationGrid.HorizontalOptions = LayoutOptions.FillAndExpand;
             stationGrid.VerticalOptions = LayoutOptions.FillAndExpand;
             stationGrid.HeightRequest = 50d;
 
-            var stationTemplate = new DataTemplate();
-            var stationTemplateLoader = new DashboardPage.ac();
-            stationTemplateLoader.parentValues = new object[] {
-                stationTemplate,
-                stationGrid,
-                stationScroll,
-                contentGrid,
-                this };
-            stationTemplateLoader.root = this;
-            ((IDataTemplate)stationTemplate).LoadTemplate = stationTemplateLoader.LoadDataTemplate;
+            var stationTemplate = new DataTemplate(LoadDataTemplate);
             stationGrid.SetValue(NodeV2.Views.CustomControls.StationGrid.ItemTemplateProperty, stationTemplate);
             stationScroll.Content = stationGrid;
             contentGrid.Children.Add(stationScroll);

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Diagnostics;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodeV2.ViewModels.Dashboard;

@@ -1,8 +1,6 @@
-using NodeV2.Models;
 using NodeV2.ViewModels.Dashboard;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.Views.UserControls;
-using CC = NodeV2.Views.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using System;
-using NodeV2.DataModels;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.More;
 using Xamarin.Forms;

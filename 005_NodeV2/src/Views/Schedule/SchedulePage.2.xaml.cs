@@ -1,14 +1,11 @@
-using Rg.Plugins.Popup.Pages;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Schedule;
 using NodeV2.Views.UserControls;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
 
 namespace NodeV2.Views.Schedule
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SchedulePage : BusyContentPage, IViewFor<SchedulePageViewModel>, IViewFor
     {
         private DataTemplate CreateScheduleItemTemplate()

@@ -3,12 +3,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Schedule;
-using NodeV2.Language;
 
 namespace NodeV2.Views.Schedule
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\Schedule\\SchedulePage.xaml")]
     public partial class SchedulePage : UserControls.BusyContentPage, IViewFor<SchedulePageViewModel>, IViewFor
     {
         private SchedulePageViewModel vm;
@@ -19,6 +17,8 @@ namespace NodeV2.Views.Schedule
             // Set on the page itself so a NavigationPage hides its bar for this page only.
             SetValue(NavigationPage.HasNavigationBarProperty, false);
             InitializeComponent();
+            StartTimesList.ItemTemplate = CreateScheduleItemTemplate();
+            RunTimesList.ItemTemplate = ScheduleItemTemplate;
         }
 
         public SchedulePageViewModel ViewModel {

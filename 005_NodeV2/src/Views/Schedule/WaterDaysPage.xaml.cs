@@ -1,4 +1,3 @@
-using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using NodeV2.ViewModels.Schedule;

@@ -1,5 +1,4 @@
 using NodeV2.ViewModels.Settings;
-using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NodeV2.Views.Settings

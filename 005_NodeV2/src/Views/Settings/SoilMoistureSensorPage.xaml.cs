@@ -1,4 +1,3 @@
-using NodeV2.Language;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Settings;
 using Xamarin.Forms.Xaml;

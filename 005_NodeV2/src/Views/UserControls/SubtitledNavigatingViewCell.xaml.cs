@@ -1,4 +1,3 @@
-using NodeV2.Facades.Infrastructure;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodeV2.Views.CustomControls;
