@@ -70,8 +70,13 @@ namespace Android.Launcher
             });
         }
 
+        /// <summary>Runs func on the UI thread and waits for it; on the UI thread itself it runs at once, as runOnUiThread does.</summary>
         public T OnUiThread<T>(Func<T> func)
         {
+            if (Looper.MyLooper() == Looper.MainLooper)
+            {
+                return func();
+            }
             var result = new TaskCompletionSource<T>();
             _mainThread.Post(() =>
             {

@@ -2,60 +2,57 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Sockets;
-using System.Threading;
-using System.Threading.Tasks;
-using Android.Launcher;
 using ControllerHttpHost;
 using ControllerStandIn;
-using Newtonsoft.Json;
-using NodeV2.Service.Interface;
-using NodeV2.Services.Http;
-using XLabs.Ioc;
+using Newtonsoft.Json.Linq;
+using NodeV2.Tests.Start;
 using Xunit;
 
 namespace NodeV2.Tests.Http
 {
     /// <summary>
-    /// The emulator's link: started with an emulator's build fingerprint, MainActivity registers the HTTP adapter,
-    /// whose device link (BleDeviceCommunication) works against the stand-in host.
+    /// The emulator's link: the launcher, in its own process with an emulator's build fingerprint, gets the HTTP
+    /// adapter from MainActivity and, driven through its text screen, scans, connects with the PIN, reads the
+    /// dashboard and downloads the log from the stand-in host here, and sets the controller's clock.
     /// </summary>
     public class HttpLinkTests
     {
         [Fact]
-        public async Task OnAnEmulator_TheLinkScansConnectsWithPinWritesReadsAndDownloadsTheLog()
+        public void OnAnEmulator_TheAppScansConnectsWithPinReadsWritesAndDownloadsTheLog()
         {
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             var port = ((IPEndPoint)free.LocalEndpoint).Port;
             free.Stop();
-            Environment.SetEnvironmentVariable("NODEV2_EMULATOR_PORT", port.ToString());
-            Environment.SetEnvironmentVariable("NODEV2_OFFLINE", "1");
-            Environment.SetEnvironmentVariable("NODEV2_BUILD_FINGERPRINT", "generic/sdk_gphone_x86/generic_x86:11/RSR1.201013.001/6903271:userdebug/dev-keys");
-            var app = AndroidApp.Start(Path.Combine(Path.GetTempPath(), "nodev2-http-" + Guid.NewGuid().ToString("N")));
-            Environment.SetEnvironmentVariable("NODEV2_BUILD_FINGERPRINT", null);
-            var adapter = Assert.IsType<HttpCommunicationAdapter>(app.OnUiThread(() => Resolver.Resolve<ICommunicationAdapter>()));
-            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
-            await Assert.ThrowsAsync<HttpRequestException>(() => adapter.ScanForBroadcastsAsync(p => { }, timeout));
+            var controller = new ControllerDevice(1, "Front Yard", 4, 1234);
+            controller.Handle("{\"Set\":{\"Controller\":{\"CurrentTime\":0}}}");
 
-            using (new HttpHost(new[] { new ControllerDevice(1, "Front Yard", 4, 1234) }, port))
+            using (new HttpHost(new[] { controller }, port))
+            using (var app = new Launcher(Path.Combine(Path.GetTempPath(), "nodev2-http-" + Guid.NewGuid().ToString("N")),
+                                          ("NODEV2_BUILD_FINGERPRINT", "generic/sdk_gphone_x86/generic_x86:11/RSR1/1:userdebug/dev-keys"),
+                                          ("NODEV2_EMULATOR_PORT", port.ToString())))
             {
-                PeripheralDevice found = null;
-                var scan = new CancellationTokenSource(TimeSpan.FromSeconds(5));
-                await adapter.ScanForBroadcastsAsync(p => { found = p; scan.Cancel(); }, scan.Token);
-                Assert.Equal("Front Yard", found.AdvertisedName);
-
-                var link = (await adapter.ConnectToDeviceAsync(found, TimeSpan.FromSeconds(15))).DeviceCommunication;
-                Assert.True(await link.LoginUsingPinAsync("1234", timeout));
-                await link.SendStatusCommandAsync(Commands.DelayBetweenStations(30), timeout);
-                var read = JsonConvert.DeserializeObject<ControllerWrapper>(await link.ReadCommandAsync(Commands.ReadController, timeout));
-                Assert.Equal(30, read.Controller.StationDelay);
-                Assert.Contains((await link.DownloadLogsAsync(timeout)).Log, e => e.Event.SequenceEqual(new[] { 120 }));
-                await link.DisconnectAsync();
+                app.ReadUntil(line => line.EndsWith(". [Continue]"));
+                app.Tap("[Continue]");
+                app.ReadUntil(line => line.EndsWith(". > Front Yard"));
+                app.Tap("> Front Yard");
+                app.ReadUntil(line => line == "== EnterPasscodePopup ==");
+                app.ReadUntil(line => line.EndsWith(". [Confirm]"));
+                var entries = app.Screen.Where(line => line.Contains(". entry ")).Select(line => line.Split('.')[0].Trim()).ToList();
+                for (var i = 0; i < entries.Count; i++)
+                {
+                    app.Type(entries[i] + " " + "1234"[i]);
+                }
+                app.ReadUntil(line => line == "== Dashboard ==");
+                app.ReadUntil(line => line.EndsWith(". [4 | 4 | Station 4]"));
+                app.Tap("[RightRightImageGrid]");
+                app.ReadUntil(line => line == "== Log ==");
+                app.ReadUntil(line => line.EndsWith(" | Bluetooth connected"));
             }
-            app.Stop();
-            Environment.SetEnvironmentVariable("NODEV2_OFFLINE", null);
+
+            var clock = (long)JObject.Parse(controller.Handle("{\"Read\":\"Section_Controller\"}"))["Controller"]["CurrentTime"];
+            Assert.InRange(clock, DateTimeOffset.UtcNow.AddDays(-1).ToUnixTimeSeconds(), DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeSeconds());
         }
     }
 }

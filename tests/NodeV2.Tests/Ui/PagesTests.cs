@@ -2,16 +2,24 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Android.Launcher;
 using NodeV2.Services;
+using NodeV2.Tests.Jobs;
 using NodeV2.ViewModels.Infrastructure;
 using Xamarin.Forms;
 using Xunit;
 
 namespace NodeV2.Tests.Ui
 {
+    [Collection("App")]
     public class PagesTests
     {
+        private readonly StartedApp _app;
+
+        public PagesTests(StartedApp app)
+        {
+            _app = app;
+        }
+
         /// <summary>
         /// The app is started as the launcher does; then every view its navigation registry maps is built the way
         /// navigation builds it, under the real App resources, so a missing resource, control or reference source
@@ -20,8 +28,7 @@ namespace NodeV2.Tests.Ui
         [Fact]
         public void EveryRegisteredView_LoadsInTheStartedApp()
         {
-            var app = AndroidApp.Start(Path.Combine(Path.GetTempPath(), "nodev2-pages-" + Guid.NewGuid().ToString("N")));
-            var failures = app.OnUiThread(() =>
+            var failures = _app.OnUi(() =>
             {
                 var resolver = ((App)Application.Current).Resolver;
                 var registered = ViewModelNavigationService.Instance.ViewModelViewDictionary.Values.Where(t => t.Assembly == typeof(App).Assembly);
@@ -42,7 +49,6 @@ namespace NodeV2.Tests.Ui
                 }
                 return failed;
             });
-            app.Stop();
 
             Assert.Empty(failures);
         }
