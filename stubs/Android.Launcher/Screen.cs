@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -18,6 +19,7 @@ namespace Android.Launcher
         readonly object _sync = new object();
         readonly object _refreshing = new object();
         readonly Queue<Dialog> _dialogs = new Queue<Dialog>();
+        readonly HashSet<Page> _appeared = new HashSet<Page>();
         List<Item> _items = new List<Item>();
         Dialog _dialog;
         string _shown;
@@ -177,8 +179,18 @@ namespace Android.Launcher
                 return null;
             }
             var items = new List<Item>();
+            // As a renderer does: the pages no longer shown disappear, the pages shown appear.
+            foreach (var gone in _appeared.Except(chain).ToList())
+            {
+                _appeared.Remove(gone);
+                gone.SendDisappearing();
+            }
             foreach (var page in chain)
             {
+                if (_appeared.Add(page))
+                {
+                    page.SendAppearing();
+                }
                 // Shown, as a renderer would mark it: the page's alerts and action sheets are sent from now on.
                 page.IsPlatformEnabled = true;
                 foreach (var toolbarItem in page.ToolbarItems.Where(t => t.IsEnabled))
@@ -214,6 +226,10 @@ namespace Android.Launcher
                     {
                         items.Add(tap == null ? new Item(text) : new Item("[" + text + "]", _ => tap.SendTapped(view)));
                     }
+                    foreach (var span in label.FormattedText?.Spans.Where(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) ?? Enumerable.Empty<Span>())
+                    {
+                        items.Add(new Item("[" + span.Text + "]", _ => span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view)));
+                    }
                     return;
                 case Button button:
                     items.Add(new Item("[" + button.Text + "]", _ => button.SendClicked(), button.IsEnabled));
@@ -241,11 +257,31 @@ namespace Android.Launcher
                     items.Add(new Item($"picker \"{picker.Title}\": {picker.SelectedItem} ({string.Join(" | ", picker.Items)})",
                         text2 => picker.SelectedIndex = picker.Items.IndexOf(picker.Items.First(i => string.Equals(i, text2, StringComparison.OrdinalIgnoreCase))), picker.IsEnabled));
                     return;
+                case Plugin.Segmented.Control.SegmentedControl segments:
+                    items.Add(new Item("segments " + string.Join(" | ", segments.Children.Select((o, i) => i == segments.SelectedSegment ? "[" + o.Text + "]" : o.Text)),
+                        text2 => segments.SelectSegment(segments.Children.IndexOf(segments.Children.First(o => string.Equals(o.Text, text2, StringComparison.OrdinalIgnoreCase)))), segments.IsEnabled));
+                    return;
+                case Slider slider:
+                    items.Add(new Item($"slider {slider.Minimum}..{slider.Maximum}: {slider.Value}", text2 => slider.Value = double.Parse(text2), slider.IsEnabled));
+                    return;
                 case TimePicker timePicker:
-                    items.Add(new Item("time " + timePicker.Time.ToString(@"hh\:mm"), text2 => timePicker.Time = TimeSpan.Parse(text2), timePicker.IsEnabled));
+                    items.Add(new Item("time " + timePicker.Time.ToString(@"hh\:mm"), text2 =>
+                    {
+                        timePicker.Time = TimeSpan.Parse(text2);
+                        (timePicker as NodeV2.Views.CustomControls.CbTimePicker)?.OnTimeWasSet(timePicker.Time);
+                    }, timePicker.IsEnabled));
                     return;
                 case DatePicker datePicker:
                     items.Add(new Item("date " + datePicker.Date.ToString("yyyy-MM-dd"), text2 => datePicker.Date = DateTime.Parse(text2), datePicker.IsEnabled));
+                    return;
+                case XamForms.Controls.Calendar dayPicker:
+                    items.Add(new Item($"calendar {dayPicker.SelectedDate:yyyy-MM-dd} ({dayPicker.MinDate:yyyy-MM-dd}..{dayPicker.MaxDate:yyyy-MM-dd})",
+                        text2 => dayPicker.SelectDate(DateTime.Parse(text2)), dayPicker.IsEnabled));
+                    return;
+                case Xamarin.Plugin.Calendar.Controls.Calendar calendar:
+                    // Each marked day with the colour of its marker.
+                    items.Add(new Item("calendar: " + string.Join(", ", (calendar.Events ?? new Xamarin.Plugin.Calendar.Models.EventCollection()).OrderBy(e => e.Key)
+                        .Select(e => e.Key.ToString("yyyy-MM-dd") + " " + (e.Value as Xamarin.Plugin.Calendar.Interfaces.IPersonalizableDayEvent)?.EventIndicatorColor?.ToHex()))));
                     return;
                 case ListView listView:
                     var cells = ((ITemplatedItemsView<Cell>)listView).TemplatedItems;
@@ -313,8 +349,16 @@ namespace Android.Launcher
             items.AddRange(inner.Where(i => i.Act != null));
         }
 
+        /// <summary>The cells shown so far: a renderer sends each cell's appearing once, when it first shows it.</summary>
+        static readonly ConditionalWeakTable<Cell, Cell> Appeared = new ConditionalWeakTable<Cell, Cell>();
+
         static void WalkCell(Cell cell, List<Item> items, Action tapped)
         {
+            Appeared.GetValue(cell, shown =>
+            {
+                shown.SendAppearing();
+                return shown;
+            });
             switch (cell)
             {
                 case TextCell textCell:
@@ -333,6 +377,11 @@ namespace Android.Launcher
                 case ViewCell viewCell when viewCell.View != null:
                     AddRow(viewCell, items, tapped == null ? "-- " : "> ", tapped == null ? " --" : "", tapped == null ? null : (Action<string>)(_ => tapped()), cell.IsEnabled, "");
                     break;
+            }
+            // A long press on a row shows its context actions.
+            foreach (var action in cell.HasContextActions ? cell.ContextActions : Enumerable.Empty<MenuItem>())
+            {
+                items.Add(new Item("[" + action.Text + "]", _ => ((IMenuItemController)action).Activate(), action.IsEnabled));
             }
         }
 

@@ -376,6 +376,11 @@ namespace ControllerStandIn
                 }
             }
 
+            if (given.Any(s => s.Name.StartsWith("Program_") || s.Name.StartsWith("Station_")))
+            {
+                _state["Controller"]["SettingsChangeDate"] = Now;
+            }
+
             if (controller?["CurrentTime"] != null)
             {
                 _clockBase = (long)controller["CurrentTime"];

@@ -302,12 +302,10 @@ namespace NodeV2.ViewModels.Connect
         public bool? PasscodeSucceeded { get; internal set; }
         public string Passcode { get; internal set; }
 
-        /// <summary>
-        /// Only the success flag is taken from the result; Passcode is set separately.
-        /// </summary>
         public void SetResultValue(PasscodeResult passcodeResult)
         {
             PasscodeSucceeded = passcodeResult.PasscodeSucceeded;
+            Passcode = passcodeResult.Passcode;
         }
 
         private async Task StartScanAsync(double seconds)

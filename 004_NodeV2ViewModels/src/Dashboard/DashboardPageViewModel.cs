@@ -580,7 +580,7 @@ namespace NodeV2.ViewModels.Dashboard
 
                 lastRunTime = _translationService.Translate(
                     "LastRunStationNameLabel",
-                    _nameHelper.GetStationNameByIndex(lastRun.Station),
+                    _nameHelper.GetStationNameByIndex(lastRun.Station - 1),
                     _translationService.TranslateSecondsMultipleUnits(lastRun.RunTime, defaultTimeUnit: TimeUnits.Minutes),
                     date,
                     time);
@@ -878,7 +878,8 @@ namespace NodeV2.ViewModels.Dashboard
                     var stationVm = new StationViewModel
                     {
                         Name = _nameHelper.GetStationNameByIndex(index, true),
-                        StationNumber = index + 1
+                        StationNumber = index + 1,
+                        StationState = readResult.StationStates().ElementAtOrDefault(index)
                     };
 
                     // With a pump master valve, station 1 is the valve and shows the fixed valve

@@ -494,13 +494,13 @@ namespace NodeV2.ViewModels.Schedule
             for (var i = 0; i < sortedStartTimes.Count; i++)
             {
                 // Index is rewritten to match the sorted position, and both DeleteStartTime and
-                // PrepareToEditStartTime look entries up by this value. The assignment and
-                // notification are repeated on every pass, and when the list is empty StartTimes
-                // is never replaced.
+                // PrepareToEditStartTime look entries up by this value.
                 sortedStartTimes[i].Index = i;
-                this.StartTimes = sortedStartTimes;
-                this.RaisePropertyChanged(nameof(this.StartTimes));
             }
+
+            // Assigned once the indexes are rewritten, so the rows built from it pass the new ones.
+            this.StartTimes = sortedStartTimes;
+            this.RaisePropertyChanged(nameof(this.StartTimes));
         }
 
         /// <summary>

@@ -457,6 +457,7 @@ namespace NodeV2.ViewModels.Schedule
         {
             this.Title = this._translationService.Translate("WaterDaysPageTitle");
             this.LoadWateringSchedule();
+            this.OnProgramChanged(this.ScheduleType);
             return base.NavigatedToAsync();
         }
 

@@ -452,7 +452,10 @@ namespace NodeV2.ViewModels.Settings
             // Reaching this page again after a successful passcode continues the factory reset
             // that StartFactoryReset started.
             if (PasscodeSucceeded)
+            {
+                PasscodeSucceeded = false;
                 await FactoryResetAsync();
+            }
 
             // async void and not awaited, so base navigation proceeds while controller data is
             // still loading.
@@ -720,9 +723,11 @@ namespace NodeV2.ViewModels.Settings
         {
             await NavigationService.SwitchTabPageAsync<ConnectPageViewModel>(async vm =>
             {
-                // Disconnects the first device listed as connected. No match leaves FirstOrDefault
-                // returning null.
-                await vm.FoundDevices.FirstOrDefault(x => x.ConnectionState == DisplayedConnectionState.Connected) .DisconnectAsync();
+                // Disconnects the first device listed as connected, over the connection in use now
+                // (a rename or factory reset reconnects). No match leaves FirstOrDefault returning null.
+                var connected = vm.FoundDevices.FirstOrDefault(x => x.ConnectionState == DisplayedConnectionState.Connected);
+                connected.Connection = _deviceStateManager.Connection;
+                await connected.DisconnectAsync();
             });
         }
 

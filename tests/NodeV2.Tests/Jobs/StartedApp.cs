@@ -112,14 +112,25 @@ namespace NodeV2.Tests.Jobs
 
         public void Tap(System.Windows.Input.ICommand command, object parameter = null) => Android.OnUiThread(() => command.Execute(parameter));
 
-        /// <summary>The tabs with the Connect page, past the welcome page of a first start.</summary>
+        /// <summary>The welcome page's view model, once the first start's welcome page was continued from.</summary>
+        public WelcomePageViewModel Welcome { get; private set; }
+
+        /// <summary>The Connect tab at its root, past the welcome page of a first start: taps that tab, then back.</summary>
         public ConnectPageViewModel Tabs()
         {
-            WaitUntil(() => Page<WelcomePageViewModel>() != null || Page<ConnectPageViewModel>() != null);
+            WaitUntil(() => Page<WelcomePageViewModel>() != null || Application.Current?.MainPage is TabbedPage);
             var welcome = Page<WelcomePageViewModel>();
             if (welcome != null)
             {
+                Welcome = welcome;
                 Tap(welcome.ContinueToConnectPage);
+            }
+            WaitUntil(() => Application.Current.MainPage is TabbedPage);
+            OnUi(() => ((TabbedPage)Application.Current.MainPage).CurrentPage =
+                ((TabbedPage)Application.Current.MainPage).Children.First(t => ((NavigationPage)t).RootPage is ConnectPage));
+            while (OnUi(() => Page<ConnectPageViewModel>() == null && Application.Current.MainPage.SendBackButtonPressed()))
+            {
+                Thread.Sleep(300);
             }
             WaitUntil(() => Page<ConnectPageViewModel>() != null);
             return Page<ConnectPageViewModel>();
@@ -136,8 +147,29 @@ namespace NodeV2.Tests.Jobs
             {
                 return;
             }
-            WaitUntil(() => connect.FoundDevices.Any(d => d.DeviceName == name));
-            Tap(connect.FoundDevices.Single(d => d.DeviceName == name).ConnectionStateCommand);
+            var connected = OnUi(() => connect.FoundDevices.FirstOrDefault(d => d.ConnectionState == NodeV2.ViewModels.DisplayedConnectionState.Connected));
+            if (connected != null)
+            {
+                // Another controller is connected: disconnect it first from its row, saying Yes to the prompt.
+                var answer = Answer;
+                Answer = (text, buttons) => buttons[0];
+                try
+                {
+                    Tap(connected.ConnectionStateCommand);
+                    WaitUntil(() => connected.ConnectionState != NodeV2.ViewModels.DisplayedConnectionState.Connected);
+                }
+                finally
+                {
+                    Answer = answer;
+                }
+            }
+            Func<PeripheralViewModel> row = () => connect.FoundDevices.FirstOrDefault(d => d.DeviceName == name && d.ConnectionState == NodeV2.ViewModels.DisplayedConnectionState.Available);
+            if (OnUi(row) == null && !OnUi(() => connect.IsScanning))
+            {
+                Tap(connect.ScanForDevicesCommand);
+            }
+            WaitUntil(() => row() != null);
+            Tap(OnUi(row).ConnectionStateCommand);
             WaitUntil(() => Page<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>() != null || Page<NodeV2.ViewModels.Settings.EnterPasscodePopupViewModel>() != null, 30);
             var popup = Page<NodeV2.ViewModels.Settings.EnterPasscodePopupViewModel>();
             if (popup != null)

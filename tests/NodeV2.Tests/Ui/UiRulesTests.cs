@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using NodeV2.Converters;
 using NodeV2.Language;
 using NodeV2.Services;
+using NodeV2.Tests.Jobs;
 using NodeV2.ViewModels;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.Views.Settings;
@@ -16,17 +17,21 @@ using Xunit;
 
 namespace NodeV2.Tests.Ui
 {
+    [Collection("App")]
     public class UiRulesTests
     {
         private static readonly CultureInfo Culture = CultureInfo.InvariantCulture;
+        private readonly StartedApp _app;
+
+        public UiRulesTests(StartedApp app)
+        {
+            _app = app;
+        }
 
         [Fact]
         public void Converters_TurnBoundValuesIntoWhatThePagesShow()
         {
-            var translator = new TranslationService { Ci = new CultureInfo("en-US") };
-            var container = new TinyContainer(new TinyIoCContainer());
-            container.Register<ITranslationService>(translator);
-            Resolver.ResetResolver(container.GetResolver());
+            var translator = _app.Resolve<ITranslationService>();
 
             var initials = new NameToInitialsConverter();
             Assert.Equal("FY", initials.Convert("Front Yard", null, null, Culture));
@@ -63,9 +68,8 @@ namespace NodeV2.Tests.Ui
         [InlineData(typeof(string), null)]
         public void SettingsRows_GetTheCellOfTheirExactType(Type itemType, Type cellType)
         {
-            var cell = UiHost.OnUi(() =>
+            var cell = _app.OnUi(() =>
             {
-                new App();
                 var item = itemType == typeof(string) ? "row" : Activator.CreateInstance(itemType);
                 return new ListItemTypeDataTemplateSelector().SelectTemplate(item, null)?.CreateContent();
             });
@@ -77,7 +81,8 @@ namespace NodeV2.Tests.Ui
         public void Navigation_SwitchesTabsPushesAndPops_HonouringTheVetoAndPassingTheResultBack()
         {
             var navigation = ViewModelNavigationService.Instance;
-            UiHost.OnUi(async () =>
+            var (appPage, appContainer) = _app.OnUi(() => (Application.Current.MainPage, navigation.Container));
+            _app.Tap(async () =>
             {
                 navigation.Container = new TinyContainer(new TinyIoCContainer());
                 navigation.Register(typeof(HomeViewModel), typeof(HomePage));
@@ -86,7 +91,7 @@ namespace NodeV2.Tests.Ui
                 var home = new NavigationPage(new HomePage { ViewModel = new HomeViewModel() });
                 var other = new NavigationPage(new OtherPage { ViewModel = new OtherViewModel() });
                 var tabs = new TabbedPage { Children = { home, other } };
-                new Application { MainPage = tabs };
+                Application.Current.MainPage = tabs;
                 navigation.Initialize();
 
                 await navigation.SwitchTabPageAsync<OtherViewModel>();
@@ -111,6 +116,8 @@ namespace NodeV2.Tests.Ui
                 Assert.Single(other.Navigation.NavigationStack);
                 Assert.Equal(("picked", 2), (otherViewModel.Result, otherViewModel.Shown));
                 Assert.Same(otherViewModel, navigation.CurrentViewModel);
+                navigation.Container = appContainer;
+                Application.Current.MainPage = appPage;
             });
         }
 
