@@ -517,7 +517,8 @@ namespace ControllerStandIn
         {
             var station = _run[0][0];
             _lastRun = new JObject { ["StartTime"] = _runStart, ["Station"] = station, ["RunTime"] = seconds };
-            AddLog(_runStart, 11, station, seconds, detail);
+            // A program's stations log as that program's start (1 to 3), other runs as a manual start.
+            AddLog(_runStart, _runState > 10 ? _runState - 10 : 11, station, seconds, detail);
             _runStart += seconds;
             _run.RemoveAt(0);
         }

@@ -33,7 +33,7 @@ namespace NodeV2.Tests.Jobs
             Controller("{\"Set\":{\"Manual\":{\"StationNumber\":3,\"RunTime\":120}}}");
             _app.WaitUntil(() => dashboard.StateText == "Manual run" && dashboard.CurrentRunningStationName == "Station 3");
             var remaining = _app.OnUi(() => dashboard.RemainingTimeSpan);
-            _app.WaitUntil(() => dashboard.RemainingTimeSpan < remaining);
+            _app.WaitUntil(() => dashboard.RemainingTimeSpan < remaining && (int)State()["Station_3"]["Remaining"] < 120);
             Controller(StopAll);
             _app.WaitUntil(() => dashboard.StateText == "Auto" && dashboard.LastRunTime.StartsWith("Last run: Station 3 for"));
         }
@@ -83,7 +83,7 @@ namespace NodeV2.Tests.Jobs
             _app.WaitUntil(() => station.SelectedRunTime == TimeSpan.FromSeconds(1800));
             _app.OnUi(() => station.SelectedRunTime = TimeSpan.FromSeconds(90));
             _app.Tap(station.RunCommand);
-            _app.WaitUntil(() => (int)State()["Station_2"]["State"] == 3 && _app.Page<DashboardPageViewModel>() != null);
+            _app.WaitUntil(() => (int)State()["Station_2"]["State"] == 3 && _app.Page<DashboardPageViewModel>() != null && dashboard.CurrentRunningStationName == "Station 2");
 
             _app.Tap(dashboard.SelectStationCommand, 2);
             station = Shown<StartStationPageViewModel>();
@@ -149,16 +149,27 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J18_WateringCalendar_MarksThePlannedDays()
+        public void J18_WateringCalendar_MarksThePlannedAndThePastDays()
         {
             var dashboard = Dashboard();
             var program = new { Set = new { Program_A = new { ScheduleType = 0, ScheduleDays = 127, StartTimes = new[] { 360, 65535, 65535, 65535, 65535, 65535, 65535, 65535 }, RunTime = new[] { 60, 0, 0, 0 } } } };
             var stateManager = _app.Resolve<NodeV2.Service.Interface.IDeviceStateManager>();
             _app.Tap(() => stateManager.UpdateAsync(program));
+            // Program A runs and stops: the controller's log holds its start.
+            _app.Tap(dashboard.RunOrStopCommand);
+            var run = Shown<RunPageViewModel>();
+            _app.Tap(run.SelectProgramCommand, "A");
+            _app.Tap(run.StartCommand);
+            Shown<DashboardPageViewModel>();
+            _app.WaitUntil(() => dashboard.StateText == "Manual run");
+            Controller(StopAll);
+            _app.WaitUntil(() => dashboard.StateText == "Auto");
+            var opened = DateTime.Now;
             _app.Tap(dashboard.MyCalCommand);
             var calendar = Shown<VisualWateringScheduleViewModel>();
-            _app.WaitUntil(() => calendar.Events.Count == 90);
+            _app.WaitUntil(() => calendar.Events.Count > 90);
             Assert.Contains(calendar.Events.Keys, day => day.Date == DateTime.Today.AddDays(1));
+            Assert.Contains(calendar.Events.Keys, day => day < opened);
             _app.Tap(() => stateManager.UpdateAsync(new { Set = new { Program_A = new { ScheduleDays = 0, StartTimes = Enumerable.Repeat(65535, 8).ToArray(), RunTime = new int[4] } } }));
         }
 

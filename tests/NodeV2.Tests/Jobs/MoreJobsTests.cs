@@ -107,6 +107,8 @@ namespace NodeV2.Tests.Jobs
             var schedules = _app.Resolve<ICopyProgramService>();
             schedules.SaveScheduleWithNameAndCreatedDate("Summer", DateTime.Now);
             schedules.SaveScheduleWithNameAndCreatedDate("Winter", DateTime.Now);
+            // The service stores them without waiting; the list is opened once both are stored.
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => schedules.GetScheduleList().GetAwaiter().GetResult().Count(i => i.Name == "Summer" || i.Name == "Winter") == 2, 20000));
             _app.Tap(More().SavedSchedulesCommand);
             _app.WaitUntil(() => _app.Page<SchedulesPageViewModel>()?.ScheduleItems?.Count(i => i.Name == "Summer" || i.Name == "Winter") == 2);
             var page = _app.Page<SchedulesPageViewModel>();

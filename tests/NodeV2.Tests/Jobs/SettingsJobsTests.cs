@@ -228,6 +228,24 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
+        public void J41_RenameController_ReconnectsUnderTheNewName()
+        {
+            var settings = OpenSettings();
+            foreach (var name in new[] { "Garden", "Front Yard" })
+            {
+                var page = Open<ControllerSettingsPageViewModel>(settings.NavigateToControllerCommand);
+                // Types once the page shows the controller's details, as a person would.
+                _app.WaitUntil(() => page.SerialNumber != null);
+                _app.OnUi(() => page.ControllerName = name);
+                _app.Tap(page.SaveCommand);
+                _app.WaitUntil(() => _app.Page<SettingsPageViewModel>()?.ControllerName == name && Device.Connection.DeviceCommunication.State == BleConnectionState.Connected, 60);
+                settings = _app.Page<SettingsPageViewModel>();
+                Assert.Equal(name, _app.Controllers[0].Name);
+                Assert.Equal(name, _app.OnUi(() => Data.GetConnectedDeviceAsync(Device.Connection.Device.DeviceId)).Result.DeviceName);
+            }
+        }
+
+        [Fact]
         public void J44_Passcode_ChangeRemoveAdd_TheControllerTakesTheNewOne()
         {
             // Change 1234 to 5678, remove it, add 1234 again.
