@@ -80,7 +80,9 @@ namespace NodeV2.Tests.Jobs
             Assert.Equal("Program B", page.ProgramName);
             _app.OnUi(() => page.ProgramName = "Lawn");
             _app.Tap(page.SaveCommand);
-            _app.WaitUntil(() => (string)State()["Program_B"]["Name"] == "Lawn");
+            // The page goes back to the settings list once the controller has the name.
+            _app.WaitUntil(() => _app.Page<SettingsPageViewModel>() != null);
+            Assert.Equal("Lawn", (string)State()["Program_B"]["Name"]);
             Restore("{\"Set\":{\"Program_B\":{\"Name\":\"Program B\"}}}");
         }
 

@@ -169,6 +169,8 @@ namespace NodeV2.Tests.Jobs
                 Tap(connect.ScanForDevicesCommand);
             }
             WaitUntil(() => row() != null);
+            var dashboard = DashboardTab();
+            var stations = OnUi(() => dashboard.Stations);
             Tap(OnUi(row).ConnectionStateCommand);
             WaitUntil(() => Page<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>() != null || Page<NodeV2.ViewModels.Settings.EnterPasscodePopupViewModel>() != null, 30);
             var popup = Page<NodeV2.ViewModels.Settings.EnterPasscodePopupViewModel>();
@@ -176,9 +178,14 @@ namespace NodeV2.Tests.Jobs
             {
                 OnUi(() => popup.DevicePin = passcode);
                 Tap(popup.AcceptCommand);
-                WaitUntil(() => Page<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>() != null, 30);
             }
+            // The dashboard has loaded this controller once its stations are set, as a person waits to see them.
+            WaitUntil(() => Page<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>() != null && dashboard.Stations != stations, 30);
         }
+
+        /// <summary>The Dashboard tab's view model: the tab keeps it for the app's life, and each load sets its Stations anew.</summary>
+        public NodeV2.ViewModels.Dashboard.DashboardPageViewModel DashboardTab() => OnUi(() => ((TabbedPage)Application.Current.MainPage).Children
+            .OfType<NavigationPage>().Select(t => t.RootPage.BindingContext).OfType<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>().Single());
 
         /// <summary>Waits (on the test's thread) until the condition, read on the UI thread, holds.</summary>
         public void WaitUntil(Func<bool> condition, int seconds = 20)
