@@ -42,7 +42,8 @@ namespace NodeV2.Tests.Jobs
                 var row = _app.OnUi(() => settings.SectionsAndItems.SelectMany(s => s).OfType<ToggleListItem>().Single(t => t.Title == title));
                 _app.OnUi(() => row.IsOn = !row.IsOn);
                 _app.Tap(row.ToggleCommand);
-                _app.WaitUntil(() => (bool)State()["Controller"][field] == expected);
+                // Flips back once the app has its own write's answer, as a person sees the switch settle.
+                _app.WaitUntil(() => (bool)State()["Controller"][field] == expected && (bool)JObject.FromObject(Device.Current.Controller)[field] == expected);
                 // While off, the list folds to the system row; the rain delay row shows with the rain sensor on.
                 _app.WaitUntil(() => settings.SectionsAndItems.Count == 1 == (field == "ControllerOff" && expected));
                 Assert.Equal(field == "ClickSensorEnabled" && expected, _app.OnUi(() => settings.SectionsAndItems.SelectMany(s => s).OfType<StateNavListItem>().Any(i => i.Title == "Rain sensor delay")));
@@ -135,7 +136,7 @@ namespace NodeV2.Tests.Jobs
             SaveAndCheck(page.SaveCommand, "StationDelay", 120, null);
             page = Open<DelayBetweenStationsPageViewModel>(_app.Page<SettingsPageViewModel>().NavigateToDelayBetweenStationsCommand);
             _app.Tap(page.ToggleDelayCommand);
-            _app.WaitUntil(() => (int)State()["Controller"]["StationDelay"] == 0);
+            _app.WaitUntil(() => (int)State()["Controller"]["StationDelay"] == 0 && Device.Current.Controller.StationDelay == 0);
         }
 
         [Fact]
