@@ -100,8 +100,7 @@ namespace NodeV2.Tests.Jobs
             _app.WaitUntil(() => Row(connect, name, DisplayedConnectionState.Available) != null);
             var controller = _app.Controller(name);
             controller.Handle("{\"Set\":{\"Controller\":{\"CurrentTime\":0}}}");
-            var dashboard = _app.DashboardTab();
-            var stations = _app.OnUi(() => dashboard.Stations);
+            var loaded = _app.DashboardLoaded();
             _app.Tap(Row(connect, name, DisplayedConnectionState.Available).ConnectionStateCommand);
             if (pin != null)
             {
@@ -113,7 +112,7 @@ namespace NodeV2.Tests.Jobs
                 _app.OnUi(() => popup.DevicePin = pin);
                 _app.Tap(popup.AcceptCommand);
             }
-            _app.WaitUntil(() => _app.Page<DashboardPageViewModel>() != null && dashboard.Stations != stations, 30);
+            _app.WaitUntil(loaded, 30);
             var clock = (long)JObject.Parse(controller.Handle("{\"Read\":\"All\"}"))["Controller"]["CurrentTime"];
             Assert.InRange(clock, DateTime.Now.ToUnixTimestamp() - 10, DateTime.Now.ToUnixTimestamp() + 1);
             Assert.Equal(pin, Data.GetConnectedDeviceAsync(controller.Id).GetAwaiter().GetResult().Passcode);

@@ -169,8 +169,7 @@ namespace NodeV2.Tests.Jobs
                 Tap(connect.ScanForDevicesCommand);
             }
             WaitUntil(() => row() != null);
-            var dashboard = DashboardTab();
-            var stations = OnUi(() => dashboard.Stations);
+            var loaded = DashboardLoaded();
             Tap(OnUi(row).ConnectionStateCommand);
             WaitUntil(() => Page<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>() != null || Page<NodeV2.ViewModels.Settings.EnterPasscodePopupViewModel>() != null, 30);
             var popup = Page<NodeV2.ViewModels.Settings.EnterPasscodePopupViewModel>();
@@ -179,13 +178,20 @@ namespace NodeV2.Tests.Jobs
                 OnUi(() => popup.DevicePin = passcode);
                 Tap(popup.AcceptCommand);
             }
-            // The dashboard has loaded this controller once its stations are set, as a person waits to see them.
-            WaitUntil(() => Page<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>() != null && dashboard.Stations != stations, 30);
+            WaitUntil(loaded, 30);
         }
 
-        /// <summary>The Dashboard tab's view model: the tab keeps it for the app's life, and each load sets its Stations anew.</summary>
-        public NodeV2.ViewModels.Dashboard.DashboardPageViewModel DashboardTab() => OnUi(() => ((TabbedPage)Application.Current.MainPage).Children
-            .OfType<NavigationPage>().Select(t => t.RootPage.BindingContext).OfType<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>().Single());
+        /// <summary>
+        /// Holds once the dashboard shows and has loaded again since this call, as a person waits to see the stations: the
+        /// Dashboard tab keeps one view model for the app's life, and each load sets its Stations anew.
+        /// </summary>
+        public Func<bool> DashboardLoaded()
+        {
+            var dashboard = OnUi(() => ((TabbedPage)Application.Current.MainPage).Children.OfType<NavigationPage>()
+                .Select(t => t.RootPage.BindingContext).OfType<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>().Single());
+            var stations = OnUi(() => dashboard.Stations);
+            return () => Page<NodeV2.ViewModels.Dashboard.DashboardPageViewModel>() != null && dashboard.Stations != stations;
+        }
 
         /// <summary>Waits (on the test's thread) until the condition, read on the UI thread, holds.</summary>
         public void WaitUntil(Func<bool> condition, int seconds = 20)
