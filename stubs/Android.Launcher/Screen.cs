@@ -327,7 +327,12 @@ namespace Android.Launcher
                 AddRow(element, items, "[", "]", _ => tap.SendTapped(view), true, Path.GetFileNameWithoutExtension(name).Split('.').Last());
                 return;
             }
-            foreach (var child in ((IElementController)element).LogicalChildren)
+            var children = ((IElementController)element).LogicalChildren.ToList();
+            // As a renderer lays them out: a visible view with a background over a whole absolute layout hides, and takes
+            // the taps of, the views laid out before it.
+            var cover = element is AbsoluteLayout ? children.FindLastIndex(c => c is VisualElement v && v.IsVisible && v.BackgroundColor != Color.Default
+                && AbsoluteLayout.GetLayoutFlags(c) == AbsoluteLayoutFlags.All && AbsoluteLayout.GetLayoutBounds(c) == new Rectangle(0, 0, 1, 1)) : -1;
+            foreach (var child in children.Skip(Math.Max(cover, 0)))
             {
                 Walk(child, items);
             }

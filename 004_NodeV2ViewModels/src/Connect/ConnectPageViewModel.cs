@@ -254,6 +254,7 @@ namespace NodeV2.ViewModels.Connect
                         currentDevice.Peripheral.Latitude = result.Latitude;
                         currentDevice.Peripheral.Longitude = result.Longitude;
                         currentDevice.Peripheral.Location = location;
+                        currentDevice.Peripheral.BatteryChangeDate = result.BatteryChangeDate;
                         currentDevice.Peripheral.BatteryReminderDuration = result.BatteryReminderDuration;
                         currentDevice.Peripheral.BatteryReminderTimeUnit = result.BatteryReminderTimeUnit;
                     }
@@ -474,9 +475,12 @@ namespace NodeV2.ViewModels.Connect
                             FoundDevices.Add(device);
                         }
 
-                        // Carries the stored passcode, location, image and position from the
-                        // existing row onto the fresh broadcast data before the row is updated.
+                        // Carries the stored passcode, location, image, position and battery reminder
+                        // from the existing row onto the fresh broadcast data before the row is updated.
                         peripheral.Passcode = device.Peripheral?.Passcode;
+                        peripheral.BatteryChangeDate = device.Peripheral?.BatteryChangeDate;
+                        peripheral.BatteryReminderDuration = device.Peripheral?.BatteryReminderDuration ?? 0;
+                        peripheral.BatteryReminderTimeUnit = device.Peripheral?.BatteryReminderTimeUnit ?? TimeUnits.Unknown;
                         peripheral.Location = device.Location;
                         peripheral.ImagePath = device.ControllerImage;
                         peripheral.Latitude = device.Position.Latitude;

@@ -158,7 +158,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J38_BatteryReminder_SavedInTheDatabase()
+        public void J38_BatteryReminder_SavedInTheDatabaseAndKeptOnReconnect()
         {
             foreach (var months in new[] { 6, 0 })
             {
@@ -167,7 +167,19 @@ namespace NodeV2.Tests.Jobs
                 _app.OnUi(() => page.SelectedReminder = page.ChangeReminderDurations.Single(r => r.Duration == months));
                 _app.Tap(page.SaveCommand);
                 _app.WaitUntil(() => _app.Page<SettingsPageViewModel>() != null);
-                Assert.Equal(months, _app.OnUi(() => Data.GetConnectedDeviceAsync(Device.Connection.Device.DeviceId)).Result.BatteryReminderDuration);
+                if (months != 0)
+                {
+                    // The Connect tab refreshes the connected row from the database; connecting to another controller
+                    // scanning and connecting back takes a fresh broadcast and saves the row anew: the reminder and its date survive.
+                    var connect = _app.Tabs();
+                    _app.WaitUntil(() => connect.FoundDevices.Single(d => d.ConnectionState == DisplayedConnectionState.Connected).Peripheral.BatteryChangeDate != null);
+                    _app.Connect(_app.Controllers[1].Name);
+                    _app.Tap(_app.Tabs().ScanForDevicesCommand);
+                    _app.Connect(_app.Controllers[0].Name, "1234");
+                }
+                var stored = _app.OnUi(() => Data.GetConnectedDeviceAsync(Device.Connection.Device.DeviceId)).Result;
+                Assert.Equal(months, stored.BatteryReminderDuration);
+                Assert.NotNull(stored.BatteryChangeDate);
             }
         }
 
