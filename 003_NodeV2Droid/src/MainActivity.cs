@@ -1,11 +1,14 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
+using Android.Content.Res;
 using Android.OS;
 using Android.Runtime;
+using Android.Util;
 using Android.Views;
 using Plugin.CurrentActivity;
 using Plugin.Permissions;
+using Rg.Plugins.Popup;
 using System.Globalization;
 
 using ImageCircle.Forms.Plugin.Droid;
@@ -13,15 +16,19 @@ using ImageCircle.Forms.Plugin.Droid;
 using NodeV2.Droid.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Xamarin.Essentials;
 using NodeV2.Service.Interface;
 using NodeV2.ViewModels.Interfaces;
 using System;
+using System.Linq;
 using NodeV2.Services.AcrReactiveBle;
 using NodeV2.Services.Http;
 using NodeV2.Services;
 using NodeV2.Language;
 using XLabs.Ioc;
 using XLabs.Ioc.TinyIOC;
+using Forms9Patch.Droid;
+using Android;
 
 
 

@@ -1,4 +1,5 @@
 using NodeV2.Language;
+using NodeV2.ViewModels;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
 

@@ -6,6 +6,7 @@ namespace NodeV2
     using System.Threading;
     using System.Threading.Tasks;
     using Amazon.S3;
+    using ImageCircle.Forms.Plugin;
     using Microsoft.AppCenter;
     using Microsoft.AppCenter.Analytics;
     using Microsoft.AppCenter.Crashes;
@@ -26,11 +27,16 @@ namespace NodeV2
     using NodeV2.Views.Connect;
     using NodeV2.Helpers;
     using NodeV2.Views.CustomControls;
+    using Plugin.FilePicker;
+    using Plugin.Media;
+    using Plugin.Permissions;
+    using Rg.Plugins.Popup;
     using Xamarin.Essentials;
     using Xamarin.Essentials.Implementation;
     using Xamarin.Essentials.Interfaces;
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
+    using Xamarin.Forms.Xaml;
     using XLabs.Ioc;
 
     public partial class App : Xamarin.Forms.Application, IDisposable

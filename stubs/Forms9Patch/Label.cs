@@ -5,8 +5,7 @@ namespace Forms9Patch
     public enum AutoFit
     {
         None,
-        Width,
-        Lines
+        Width
     }
 
     public class Label : Xamarin.Forms.Label

@@ -13,11 +13,6 @@ namespace Android.App
     {
         static Context _context;
 
-        public Application()
-        {
-            _context = this;
-        }
-
         public Application(IntPtr handle, JniHandleOwnership transfer)
             : base(handle, transfer)
         {
@@ -79,9 +74,6 @@ namespace Android.App
 
     public enum Result
     {
-        Canceled = 0,
-        FirstUser = 1,
-        Ok = -1
     }
 
     [AttributeUsage(AttributeTargets.Class)]

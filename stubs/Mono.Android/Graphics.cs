@@ -49,7 +49,6 @@ namespace Android.Graphics
         public sealed class CompressFormat : Java.Lang.Object
         {
             public static readonly CompressFormat Jpeg = new CompressFormat(SKEncodedImageFormat.Jpeg);
-            public static readonly CompressFormat Png = new CompressFormat(SKEncodedImageFormat.Png);
 
             CompressFormat(SKEncodedImageFormat format)
             {
@@ -171,7 +170,6 @@ namespace Android.Media
     public enum Orientation
     {
         Undefined = 0,
-        Normal = 1,
         Rotate180 = 3,
         Rotate90 = 6,
         Rotate270 = 8

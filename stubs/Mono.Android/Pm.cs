@@ -9,7 +9,6 @@ namespace Android.Content.PM
     [Flags]
     public enum PackageInfoFlags
     {
-        None = 0
     }
 
     public class PackageInfo : Java.Lang.Object
@@ -34,14 +33,11 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
         Portrait = 1
     }
 
     public enum Permission
     {
-        Denied = -1,
-        Granted = 0
     }
 }
 
@@ -101,8 +97,6 @@ namespace Android.Util
 
     public enum ComplexUnitType
     {
-        Px = 0,
-        Dip = 1,
-        Sp = 2
+        Dip = 1
     }
 }

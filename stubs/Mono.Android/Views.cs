@@ -51,11 +51,6 @@ namespace Android.Views
 
         public class FocusChangeEventArgs : EventArgs
         {
-            public FocusChangeEventArgs(bool hasFocus)
-            {
-                HasFocus = hasFocus;
-            }
-
             public bool HasFocus { get; }
         }
     }
@@ -80,11 +75,6 @@ namespace Android.Views
 
     public class KeyEvent : Java.Lang.Object
     {
-        public KeyEvent(Keycode keyCode)
-        {
-            KeyCode = keyCode;
-        }
-
         public Keycode KeyCode { get; }
     }
 
@@ -97,19 +87,13 @@ namespace Android.Views
 
     public enum TextAlignment
     {
-        Inherit = 0,
-        Gravity = 1,
-        TextStart = 2,
-        TextEnd = 3,
         Center = 4
     }
 
     [Flags]
     public enum GravityFlags
     {
-        Left = 3,
-        Right = 5,
-        Center = 17
+        Left = 3
     }
 
     public interface IMenuItem

@@ -19,7 +19,6 @@ namespace Plugin.BluetoothLE
     public enum ConnectionStatus
     {
         Disconnected = 0,
-        Disconnecting = 1,
         Connected = 2,
         Connecting = 3
     }

@@ -71,8 +71,7 @@ namespace Plugin.Media.Abstractions
 
     public enum CameraDevice
     {
-        Rear,
-        Front
+        Rear
     }
 
     public class StoreCameraMediaOptions

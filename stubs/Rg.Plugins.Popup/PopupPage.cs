@@ -53,10 +53,6 @@ namespace Rg.Plugins.Popup.Enums
 {
     public enum MoveAnimationOptions
     {
-        Center,
-        Left,
-        Right,
-        Top,
-        Bottom
+        Center
     }
 }

@@ -27,7 +27,7 @@ namespace Xamarin.Forms
 
             _initialized = true;
             Device.PlatformServices = new HeadlessPlatformServices();
-            Device.Info = new HeadlessDeviceInfo();
+            Device.Info = new HeadlessDeviceInfo(activity.Resources.DisplayMetrics);
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, HeadlessSystemResourcesProvider>();
         }
@@ -120,13 +120,21 @@ namespace Xamarin.Forms
             }
         }
 
+        /// <summary>The display of the activity's resources (NODEV2_SCREEN).</summary>
         class HeadlessDeviceInfo : DeviceInfo
         {
-            public override Size PixelScreenSize => new Size(1080, 1920);
+            readonly Android.Util.DisplayMetrics _metrics;
 
-            public override Size ScaledScreenSize => new Size(360, 640);
+            public HeadlessDeviceInfo(Android.Util.DisplayMetrics metrics)
+            {
+                _metrics = metrics;
+            }
 
-            public override double ScalingFactor => 3;
+            public override Size PixelScreenSize => new Size(_metrics.WidthPixels, _metrics.HeightPixels);
+
+            public override Size ScaledScreenSize => new Size(_metrics.WidthPixels / _metrics.Density, _metrics.HeightPixels / _metrics.Density);
+
+            public override double ScalingFactor => _metrics.Density;
         }
 
         class HeadlessSystemResourcesProvider : ISystemResourcesProvider

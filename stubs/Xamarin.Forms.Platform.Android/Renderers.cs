@@ -1,6 +1,5 @@
 // Stands in for the renderer base classes of Xamarin.Forms.Platform.Android that the app's renderers derive from,
-// with ExportRendererAttribute and ColorExtensions. The headless platform draws nothing and creates no renderer;
-// a renderer given an element keeps it and builds plain native views.
+// with ExportRendererAttribute and ColorExtensions. The headless platform draws nothing and creates no renderer.
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -26,12 +25,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
-        {
-            OldElement = oldElement;
-            NewElement = newElement;
-        }
-
         public TElement OldElement { get; }
 
         public TElement NewElement { get; }
@@ -43,22 +36,7 @@ namespace Xamarin.Forms.Platform.Android
         {
         }
 
-        public TElement Element { get; private set; }
-
-        public void SetElement(TElement element)
-        {
-            var oldElement = Element;
-            if (oldElement != null)
-            {
-                oldElement.PropertyChanged -= OnElementPropertyChanged;
-            }
-            Element = element;
-            if (element != null)
-            {
-                element.PropertyChanged += OnElementPropertyChanged;
-            }
-            OnElementChanged(new ElementChangedEventArgs<TElement>(oldElement, element));
-        }
+        public TElement Element { get; }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
         {
@@ -88,15 +66,6 @@ namespace Xamarin.Forms.Platform.Android
     {
         public EntryRenderer(Context context) : base(context)
         {
-        }
-
-        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
-        {
-            base.OnElementChanged(e);
-            if (e.NewElement != null)
-            {
-                SetNativeControl(new EditText(Context) { Text = e.NewElement.Text });
-            }
         }
     }
 
@@ -129,21 +98,8 @@ namespace Xamarin.Forms.Platform.Android
 
     public class TableViewRenderer : ViewRenderer<TableView, AListView>
     {
-        TableViewModelRenderer _adapter;
-
         public TableViewRenderer(Context context) : base(context)
         {
-        }
-
-        protected override void OnElementChanged(ElementChangedEventArgs<TableView> e)
-        {
-            base.OnElementChanged(e);
-            if (e.NewElement != null)
-            {
-                var listView = new AListView(Context);
-                SetNativeControl(listView);
-                _adapter = GetModelRenderer(listView, e.NewElement);
-            }
         }
 
         protected virtual TableViewModelRenderer GetModelRenderer(AListView listView, TableView view)

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Android.Content;
 using Android.Gms.Maps;

@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Views;
+using Android.Widget;
 using NodeV2.Views.CustomControls;
 using Xamarin.Forms.Platform.Android;
 

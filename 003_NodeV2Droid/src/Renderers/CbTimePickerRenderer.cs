@@ -2,6 +2,7 @@ using System;
 using Android.App;
 using Android.Content;
 using Android.Text.Format;
+using Android.Views;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

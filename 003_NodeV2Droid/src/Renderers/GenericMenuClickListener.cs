@@ -1,5 +1,6 @@
 using System;
 using Android.Views;
+using Java.Lang;
 
 namespace NodeV2.Droid.Renderers
 {

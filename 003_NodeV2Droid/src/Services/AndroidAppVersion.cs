@@ -1,4 +1,6 @@
+using System;
 using Android.App;
+using Android.Content.PM;
 using NodeV2.ViewModels.Interfaces;
 
 namespace NodeV2.Droid.Services

@@ -1,5 +1,6 @@
 using Android.App;
 using Android.Content;
+using Android.Content.PM;
 using Android.Text.Format;
 using Android.Util;
 using NodeV2.Service.Interface;

@@ -1,4 +1,5 @@
 using System;
+using Android.App;
 using Android.Content;
 using Android.Locations;
 using NodeV2.ViewModels.Interfaces;

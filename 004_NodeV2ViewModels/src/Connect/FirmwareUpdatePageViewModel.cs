@@ -3,14 +3,18 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using FluentValidation.Validators;
 using NodeV2.Language;
+using NodeV2.Services;
 using NodeV2.Services.BLE;
 using NodeV2.Service.Interface;
 using NodeV2.Utilities;
 using NodeV2.ViewModels.Dashboard;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
+using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
+using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using INavigationService = NodeV2.ViewModels.Infrastructure.INavigationService;
 

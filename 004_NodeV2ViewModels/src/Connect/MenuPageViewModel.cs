@@ -1,7 +1,15 @@
+using System;
 using System.Threading.Tasks;
+using FluentValidation.Validators;
 using NodeV2.Language;
+using NodeV2.Services;
+using NodeV2.Services.BLE;
 using NodeV2.Service.Interface;
+using NodeV2.Utilities;
 using NodeV2.ViewModels.Dialogs;
+using NodeV2.ViewModels.Infrastructure;
+using Xamarin.Essentials;
+using Xamarin.Essentials.Interfaces;
 using Xamarin.Forms;
 using INavigationService = NodeV2.ViewModels.Infrastructure.INavigationService;
 

@@ -1,4 +1,7 @@
+using System;
 using System.Threading.Tasks;
+using NodeV2.ViewModels.Dialogs;
+using NodeV2.ViewModels.Services;
 using Xamarin.Forms;
 using XLabs.Ioc;
 using NodeV2.Service.Interface;

@@ -3,6 +3,7 @@ using NodeV2.Service.Interface;
 using NodeV2.ViewModels.Connect;
 using NodeV2.ViewModels.Dialogs;
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading.Tasks;
 using XLabs.Ioc;
+using Xamarin.Forms;
 
 
 namespace NodeV2.ViewModels.Infrastructure

@@ -1,3 +1,4 @@
+using System;
 namespace NodeV2.ViewModels.Interfaces
 {
     /// <summary>

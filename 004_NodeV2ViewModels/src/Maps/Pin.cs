@@ -1,4 +1,5 @@
 using NodeV2.Service.Interface;
+using NodeV2.ViewModels.Services;
 using System;
 
 namespace NodeV2.ViewModels.Maps

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Services;
+using NodeV2.Service.Interface;
 using NodeV2.Language;
 using NodeV2.ViewModels.Interfaces;
 using Xamarin.Forms;

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Dialogs;

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using NodeV2.Language;
 using NodeV2.ViewModels.Enums;
 

@@ -11,8 +11,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using NodeV2.Language;
+using NodeV2.Service;
 using NodeV2.ViewModels.Dialogs;
 using Xamarin.Forms;
+using CommandModel = NodeV2.Service.Interface.CommandModel;
 
 namespace NodeV2.ViewModels.Schedule
 {

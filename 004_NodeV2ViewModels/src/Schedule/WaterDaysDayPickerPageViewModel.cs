@@ -1,5 +1,6 @@
 namespace NodeV2.ViewModels.Schedule
 {
+    using System;
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;

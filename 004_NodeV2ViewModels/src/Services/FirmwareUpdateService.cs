@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -9,6 +10,7 @@ using NodeV2.Service.Interface;
 using NodeV2.ViewModels.Connect;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
+using Xamarin.Forms.Internals;
 
 namespace NodeV2.ViewModels.Services
 {

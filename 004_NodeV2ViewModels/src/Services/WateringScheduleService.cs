@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NodeV2.Services;
+using NodeV2.Services.Data;
 using NodeV2.Utilities;
 using NodeV2.Service.Interface;
+using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
 namespace NodeV2.ViewModels.Services

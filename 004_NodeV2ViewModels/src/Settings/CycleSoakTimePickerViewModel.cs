@@ -1,3 +1,4 @@
+using System;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.Language;

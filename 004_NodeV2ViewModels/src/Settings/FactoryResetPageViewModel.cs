@@ -7,6 +7,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
+using Xamarin.Forms;
 
 namespace NodeV2.ViewModels.Settings
 {

@@ -5,6 +5,7 @@ using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
 using System;
 using System.Threading.Tasks;
+using XLabs.Ioc;
 using Xamarin.Forms;
 
 namespace NodeV2.ViewModels.Settings

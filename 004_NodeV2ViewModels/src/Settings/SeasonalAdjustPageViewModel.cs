@@ -1,5 +1,7 @@
 using NodeV2.Language;
 using NodeV2.Service.Interface;
+using NodeV2.Services;
+using NodeV2.Utilities;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
 using System.Threading.Tasks;

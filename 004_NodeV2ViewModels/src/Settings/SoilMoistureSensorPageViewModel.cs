@@ -2,6 +2,7 @@ using NodeV2.Language;
 using NodeV2.Service.Interface;
 using NodeV2.ViewModels.Dialogs;
 using NodeV2.ViewModels.Infrastructure;
+using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 

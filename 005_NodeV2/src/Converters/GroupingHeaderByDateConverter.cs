@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using NodeV2.Language;
+using NodeV2.Service.Interface;
 using Xamarin.Forms;
 using XLabs.Ioc;
 

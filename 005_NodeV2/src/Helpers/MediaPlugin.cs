@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using NodeV2.Service.Interface;
 using Plugin.Media;

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using NodeV2.Language;
 using NodeV2.ViewModels.Interfaces;

@@ -3,6 +3,10 @@ using NodeV2.ViewModels;
 using NodeV2.ViewModels.Infrastructure;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using NodeV2.Views.Connect;
+using NodeV2.Views.Dashboard;
+using NodeV2.Views.Schedule;
+using NodeV2.Views.More;
 
 namespace NodeV2.Views
 {

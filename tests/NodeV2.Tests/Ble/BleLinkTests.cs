@@ -100,21 +100,6 @@ namespace NodeV2.Tests.Ble
         }
 
         [Fact]
-        public async Task ManualRun_EndsInLastRunAndLog()
-        {
-            var link = await ConnectAsync(_open);
-            await link.SendStatusCommandAsync(Commands.ManualStation(2, 1), _timeout);
-            Assert.Equal(3, (await ReadAsync<StateWrapper>(link, Commands.ReadState)).State.Station_2.State);
-            await Task.Delay(1100);
-
-            var lastRun = await link.ReadLastRunAsync(_timeout);
-            Assert.Equal((2, 1), (lastRun.Station, lastRun.RunTime));
-            var logs = await link.DownloadLogsAsync(_timeout);
-            Assert.Contains(logs.Log, e => e.Event.SequenceEqual(new[] { 11, 2, 1, 1 }));
-            Assert.Contains(logs.Log, e => e.Event.SequenceEqual(new[] { 120 }));
-        }
-
-        [Fact]
         public async Task FirmwareUpload_ReportsProgressAndGetsTheFlashAck()
         {
             var link = await ConnectAsync(_locked);

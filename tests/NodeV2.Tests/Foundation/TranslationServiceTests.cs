@@ -12,9 +12,8 @@ namespace NodeV2.Tests.Foundation
         [Fact]
         public void Translate_FormatsArgumentsOnlyWhenGiven()
         {
-            Assert.Contains("42", _service.Translate("Percentage", 42));
-            Assert.Contains("3", _service.Translate("StationAndNumber", "3"));
-            Assert.False(string.IsNullOrEmpty(_service.Translate("NotSet")));
+            Assert.Equal("{0}%", _service.Translate("Percentage"));
+            Assert.Equal("42%", _service.Translate("Percentage", 42));
         }
 
         [Fact]

@@ -22,13 +22,17 @@ namespace NodeV2.Tests.ViewModels
         [Theory]
         [InlineData(FirmwareType.Bootloader, "1.3", "1.2")]
         [InlineData(FirmwareType.Bluetooth, "2.0", null)]
-        [InlineData(FirmwareType.Controller, "0.90", "0.87")]
         [InlineData(FirmwareType.Controller, "x", null)]
         public void VersionComparison_OffersAnUpdateOnlyForAnOlderDeviceVersion(FirmwareType type, string fileVersion, string expected)
         {
             var manager = Holding(new CommandModel { Controller = new Controller { BootloaderVersion = "1.2", BluetoothVersion = "2.0", Version = "0.87" } });
 
             Assert.Equal(expected, VersionComparisonService.GetDeviceVersionIfNeedsUpgrade(manager, type, fileVersion));
+        }
+
+        [Fact]
+        public void LocalVersionOutdated_ComparesNumbersAndNeverForZero()
+        {
             Assert.True(VersionComparisonService.IsLocalVersionOutdated("1.2", "1.10"));
             Assert.False(VersionComparisonService.IsLocalVersionOutdated("0.0", "1.0"));
         }

@@ -1,8 +1,10 @@
+using System.Timers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodeV2.ViewModels.Connect;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.Views.UserControls;
+using NodeV2.Views.CustomControls;
 
 namespace NodeV2.Views.Connect
 {

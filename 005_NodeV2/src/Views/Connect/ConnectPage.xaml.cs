@@ -1,5 +1,8 @@
+using NodeV2.Utilities;
 using NodeV2.ViewModels.Connect;
+using NodeV2.Views.CustomControls;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace NodeV2.Views.Connect
 {

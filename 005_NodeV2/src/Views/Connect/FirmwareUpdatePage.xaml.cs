@@ -1,6 +1,7 @@
 using NodeV2.ViewModels.Connect;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.Views.UserControls;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NodeV2.Views.Connect

@@ -1,6 +1,7 @@
 using System.Windows.Input;
 
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration.TizenSpecific;
 
 namespace NodeV2.Views.CustomControls
 {

@@ -1,11 +1,17 @@
+using System.IO;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using NodeV2.Service.Interface;
+using NodeV2.Helpers;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using System.Diagnostics;
+using NodeV2.ViewModels.Maps;
+using System;
 
 namespace NodeV2.Views.CustomControls
 {

@@ -5,6 +5,7 @@ using NodeV2.Helpers;
 
 using NGraphics;
 using System.IO;
+using System.Reflection;
 
 using Xamarin.Forms;
 

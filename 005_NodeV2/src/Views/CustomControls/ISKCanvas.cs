@@ -1,3 +1,4 @@
+using NodeV2.Service.Interface;
 using SkiaSharp;
 
 namespace NodeV2.Views.CustomControls

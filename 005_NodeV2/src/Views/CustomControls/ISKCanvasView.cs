@@ -1,3 +1,5 @@
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 
 namespace NodeV2.Views.CustomControls

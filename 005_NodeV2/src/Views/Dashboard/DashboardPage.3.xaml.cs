@@ -1,9 +1,13 @@
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using NodeV2.Services;
 
 using NodeV2.ViewModels.Dashboard;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.Views.CustomControls;
 using NodeV2.Views.UserControls;
+using XLabs.Ioc;
+using Xamarin.Essentials;
 
 namespace NodeV2.Views.Dashboard
 {

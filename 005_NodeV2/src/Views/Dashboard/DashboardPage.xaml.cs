@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Diagnostics;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodeV2.ViewModels.Dashboard;

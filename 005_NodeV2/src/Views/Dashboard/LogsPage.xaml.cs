@@ -1,6 +1,7 @@
 using NodeV2.ViewModels.Dashboard;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.Views.UserControls;
+using CC = NodeV2.Views.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using NodeV2.Language;
+using NodeV2.Services;
 using NodeV2.ViewModels.Dashboard;
 using NodeV2.ViewModels.Infrastructure;
 using XamForms.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using XLabs.Ioc;
 
 namespace NodeV2.Views.Dashboard {
     /// <summary>

@@ -1,5 +1,6 @@
 using NodeV2.ViewModels.Dashboard;
 using NodeV2.ViewModels.Infrastructure;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NodeV2.Views.Dashboard

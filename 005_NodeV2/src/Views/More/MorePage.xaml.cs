@@ -1,5 +1,7 @@
+using System.Diagnostics;
 using NodeV2.ViewModels.More;
 using NodeV2.ViewModels.Infrastructure;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Trace_ = System.Diagnostics.Trace;
 

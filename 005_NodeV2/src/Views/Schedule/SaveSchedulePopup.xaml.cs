@@ -1,6 +1,10 @@
+using NodeV2.Utilities;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Settings;
+using Rg.Plugins.Popup.Animations;
+using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NodeV2.Views.Schedule

@@ -1,7 +1,9 @@
+using Rg.Plugins.Popup.Pages;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Schedule;
 using NodeV2.Views.UserControls;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
 
 namespace NodeV2.Views.Schedule

@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Schedule;
+using NodeV2.Language;
 
 namespace NodeV2.Views.Schedule
 {

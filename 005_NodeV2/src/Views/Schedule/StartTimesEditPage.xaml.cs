@@ -1,4 +1,5 @@
 using System;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NodeV2.Views.Schedule

@@ -1,4 +1,9 @@
+using Microsoft.AppCenter.Analytics;
+using Microsoft.AppCenter.Crashes;
+using NodeV2.Services;
+using NodeV2.ViewModels;
 using NodeV2.ViewModels.Settings;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NodeV2.Views.Settings

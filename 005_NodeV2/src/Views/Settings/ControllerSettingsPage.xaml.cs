@@ -1,3 +1,4 @@
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using NodeV2.ViewModels.Settings;

@@ -1,5 +1,6 @@
 namespace NodeV2.Views.Settings
 {
+    using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using NodeV2.ViewModels.Infrastructure;
     using NodeV2.Views.UserControls;

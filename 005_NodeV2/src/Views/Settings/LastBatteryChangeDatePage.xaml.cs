@@ -1,5 +1,6 @@
 using NodeV2.ViewModels.Settings;
 using NodeV2.Views.UserControls;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NodeV2.ViewModels.Infrastructure;
 

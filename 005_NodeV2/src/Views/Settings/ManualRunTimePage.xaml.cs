@@ -1,4 +1,5 @@
 using NodeV2.ViewModels.Settings;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace NodeV2.Views.Settings

@@ -1,4 +1,5 @@
 using Xamarin.Forms;
+using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 using NodeV2.ViewModels.Settings;
 using NodeV2.ViewModels.Infrastructure;

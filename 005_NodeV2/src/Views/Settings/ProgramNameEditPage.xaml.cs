@@ -1,3 +1,4 @@
+using ViewModels = NodeV2.ViewModels.Settings;
 using NodeV2.ViewModels.Infrastructure;
 using Xamarin.Forms.Xaml;
 

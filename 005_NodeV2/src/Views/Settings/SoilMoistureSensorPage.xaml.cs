@@ -1,3 +1,4 @@
+using NodeV2.Language;
 using NodeV2.ViewModels.Infrastructure;
 using NodeV2.ViewModels.Settings;
 using Xamarin.Forms.Xaml;

@@ -1,3 +1,4 @@
+using NodeV2.Views.CustomControls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 namespace NodeV2.Views.UserControls
