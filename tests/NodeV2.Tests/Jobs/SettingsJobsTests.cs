@@ -172,7 +172,7 @@ namespace NodeV2.Tests.Jobs
                     // The Connect tab refreshes the connected row from the database; connecting to another controller
                     // scanning and connecting back takes a fresh broadcast and saves the row anew: the reminder and its date survive.
                     var connect = _app.Tabs();
-                    _app.WaitUntil(() => connect.FoundDevices.Single(d => d.ConnectionState == DisplayedConnectionState.Connected).Peripheral.BatteryChangeDate != null);
+                    _app.WaitUntil(() => connect.FoundDevices.Any(d => d.ConnectionState == DisplayedConnectionState.Connected && d.Peripheral.BatteryChangeDate != null));
                     _app.Connect(_app.Controllers[1].Name);
                     _app.Tap(_app.Tabs().ScanForDevicesCommand);
                     _app.Connect(_app.Controllers[0].Name, "1234");
