@@ -169,8 +169,8 @@ namespace NodeV2.Tests.Jobs
                 _app.WaitUntil(() => _app.Page<SettingsPageViewModel>() != null);
                 if (months != 0)
                 {
-                    // The Connect tab refreshes the connected row from the database; connecting to another controller
-                    // scanning and connecting back takes a fresh broadcast and saves the row anew: the reminder and its date survive.
+                    // The Connect tab refreshes the connected row from the database; connecting to another controller, then
+                    // scanning and connecting back, takes a fresh broadcast and saves the row anew: the reminder and its date survive.
                     var connect = _app.Tabs();
                     _app.WaitUntil(() => connect.FoundDevices.Any(d => d.ConnectionState == DisplayedConnectionState.Connected && d.Peripheral.BatteryChangeDate != null));
                     _app.Connect(_app.Controllers[1].Name);
