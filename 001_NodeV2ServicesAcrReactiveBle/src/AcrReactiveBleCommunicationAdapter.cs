@@ -159,6 +159,7 @@ namespace NodeV2.Services.AcrReactiveBle
             deviceStatusSubscription.Dispose();
             if (!isConnectionSuccessful)
             {
+                acrPeripheral.Device.CancelConnection();
                 throw new Exception("Connection Timed Out");
             }
 
