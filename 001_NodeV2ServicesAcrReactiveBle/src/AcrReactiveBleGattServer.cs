@@ -130,7 +130,15 @@ namespace NodeV2.Services.AcrReactiveBle
                                                                  if (!IsDisconnecting)
                                                                  {
                                                                      UnintendedDisconnect();
-                                                                     await DisconnectAsync();
+                                                                     try
+                                                                     {
+                                                                         await DisconnectAsync();
+                                                                     }
+                                                                     catch (Exception ex)
+                                                                     {
+                                                                         Trace.WriteLine(
+                                                                             $"AcrReactiveBleGattServer WhenStatusChanged cleanup failed {ex}");
+                                                                     }
                                                                  }
                                                              }
                                                          }
