@@ -39,6 +39,8 @@ namespace Android.Views
 
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
+        public event EventHandler Click;
+
         public void SetBackgroundColor(Graphics.Color color)
         {
             BackgroundColor = color;

@@ -36,6 +36,7 @@ namespace NodeV2.Droid.Renderers {
                 Control.Text = $"{DateTime.Now:HH:mm}";
                 Control.KeyListener = null; // infallible way to disable keyboard input
                 Control.FocusChange += OnFocusChange;
+                Control.Click += (sender, args) => ShowTimePicker();
             }
         }
 
