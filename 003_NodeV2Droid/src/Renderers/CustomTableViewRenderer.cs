@@ -138,6 +138,10 @@ namespace NodeV2.Droid.Renderers {
                     }
 
                     var textView = layout4.GetChildAt (0) as TextView;
+                    if (textView == null) {
+                        return view;
+                    }
+
                     textView.SetTextColor (Color.Black.ToAndroid ());
                 }
 
