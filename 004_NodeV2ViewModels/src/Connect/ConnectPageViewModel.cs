@@ -567,8 +567,8 @@ namespace NodeV2.ViewModels.Connect
             StopScan();
 
             // The adapter action follows the current state: enable is called when Bluetooth is
-            // already on, and disable when it is off.
-            var enable = IsBluetoothEnabled;
+            // off, and disable when it is on.
+            var enable = !IsBluetoothEnabled;
             try
             {
                 if (enable)
