@@ -140,15 +140,27 @@ namespace NodeV2.ViewModels.Connect
             // fully into memory before upload begins.
             foreach (var updateInfo in FirmwareUpdateInfos)
             {
+                OperationInterrupted.WasUpdatingFirmware = true;
+                _deviceDisplay.KeepScreenOn = true;
                 var formattedLineItem = _translationService.Translate("FirmwareUpdateLineItem", updateInfo.FirmwareType, updateInfo.DeviceVersion, updateInfo.NewVersion);
                 UpdatingFirmwareLabel = _translationService.Translate("FirmwareUpdateMessage", formattedLineItem);
                 var firmwarePath = _localFirmwareService.GetFirmwareFilePath(updateInfo.DownloadFilename);
                 if (!File.Exists(_localFirmwareService.GetFirmwareFilePath(updateInfo.DownloadFilename)))
                 {
                     SetFirmwareUpdateStatus(FirmwareUpdateState.Downloading);
-                    // A download failure is not caught here; the exception leaves this method
-                    // before the upload starts or the result is set.
-                    await _awsFirmwareService.DownloadFirmwareToPhoneAsync(updateInfo.DownloadFilename, CancellationToken.None);
+                    // A download failure is caught here and reported as UnableToDownload before
+                    // the upload starts.
+                    try
+                    {
+                        await _awsFirmwareService.DownloadFirmwareToPhoneAsync(updateInfo.DownloadFilename, CancellationToken.None);
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.TraceError($"DownloadFirmwareToPhoneAsync {ex}");
+                        FirmwareUpdateResult = FirmwareUpdateResult.UnableToDownload;
+                        success = await HandleResponseAsync(updateInfo.FirmwareType, FirmwareUpdateResult);
+                        break;
+                    }
 
                 }
                 var file = _fileService.ReadAllBytes(firmwarePath);
