@@ -96,11 +96,10 @@ namespace NodeV2.ViewModels.Connect
             {
                 foreach (var peripheralViewModel in groupedCollection)
                 {
-                    // Matches on DeviceId, but Remove then uses the passed instance, so a
-                    // different instance with the same id removes nothing.
+                    // Matches on DeviceId and removes the instance held in the group.
                     if (peripheralViewModel.Peripheral.DeviceId == existing.Peripheral.DeviceId)
                     {
-                        groupedCollection.Remove(existing);
+                        groupedCollection.Remove(peripheralViewModel);
                         // Empty groups are dropped so InsertGroup can always read First from the
                         // remaining ones.
                         if (groupedCollection.Count == 0)
