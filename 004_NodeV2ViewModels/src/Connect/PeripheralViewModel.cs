@@ -512,8 +512,8 @@ namespace NodeV2.ViewModels.Connect
 				return;
 			}
 			// The handler is attached only after a successful connect and is detached in
-			// DisconnectInternal, so every path that ends the connection must pass through
-			// DisconnectInternal or it keeps a stale subscription.
+			// DisconnectInternal or StopConnecting, so every path that ends the connection must
+			// pass through one of them or it keeps a stale subscription.
 			_connection.DeviceCommunication.UnintendedDisconnect += OnUnintendedDisconnect;
 			// The state manager holds the same connection from here on, and its later reads and
 			// updates go through it.
@@ -560,7 +560,13 @@ namespace NodeV2.ViewModels.Connect
 		{
 			// The disconnect is started but not awaited, and the state is left unchanged so the
 			// entry stays as it was.
-			_connection?.DeviceCommunication.DisconnectAsync();
+			var connection = _connection;
+			if (connection?.DeviceCommunication != null)
+				connection.DeviceCommunication.UnintendedDisconnect -= OnUnintendedDisconnect;
+			connection?.DeviceCommunication.DisconnectAsync();
+			_connection = null;
+			if (connection != null && _deviceStateManager.Connection == connection)
+				_deviceStateManager.Connection = null;
 			_parent.ConnectEnded(this, EventArgs.Empty);
 			IsConnecting = false;
 			DecrementBusyCount(false);
