@@ -177,23 +177,30 @@ namespace NodeV2.ViewModels.Dashboard
                 {
                     _cancelPoll.Cancel();
 
-                    // flow-ignore: We need to accept any exception thrown by _pollTimerTask.Wait() to terminate the task as we intend.
-                    try
-                    {
-                        // Blocks the calling thread until the loop ends; Task.Delay throws
-                        // TaskCanceledException on cancel, which the wait wraps in an
-                        // AggregateException.
-                        _pollTimerTask.Wait();
-                    }
-                    catch (AggregateException)
-                    {
-                    }
-
                     // A canceled source cannot be reused, so a fresh one is created before the
                     // loop restarts.
                     _cancelPoll = new CancellationTokenSource();
-                    _pollTimerTask = StartTimerAsync();
+                    _pollTimerTask = RestartTimerAfterAsync(_pollTimerTask, _cancelPoll.Token);
                 }
+            }
+        }
+
+        // RestartTimerAfterAsync starts the poll loop once the previous loop has ended, without blocking the caller.
+        private async Task RestartTimerAfterAsync(Task previous, CancellationToken token)
+        {
+            // flow-ignore: We need to accept any exception thrown by the previous loop to terminate the task as we intend.
+            try
+            {
+                // Task.Delay throws TaskCanceledException on cancel, which the await rethrows.
+                await previous;
+            }
+            catch (Exception)
+            {
+            }
+
+            if (!token.IsCancellationRequested)
+            {
+                await StartTimerAsync();
             }
         }
 
@@ -476,7 +483,8 @@ namespace NodeV2.ViewModels.Dashboard
             LastRunTime = "";
             await LoadHeaderDataAsync(_deviceStateManager.Current);
             await GetStationImagesAsync(_deviceStateManager.Current);
-            // A new source is needed because NavigatedFrom canceled the previous one.
+            // The previous source is canceled so any earlier loop ends, and a new one is created.
+            _cancelPoll?.Cancel();
             _cancelPoll = new CancellationTokenSource();
             _pollTimerTask = StartTimerAsync();
 
@@ -503,10 +511,11 @@ namespace NodeV2.ViewModels.Dashboard
         {
             // Cancellation ends the loop by making Task.Delay throw, which faults the task rather
             // than leaving through the loop condition.
-            while (!_cancelPoll.IsCancellationRequested)
+            var token = _cancelPoll.Token;
+            while (!token.IsCancellationRequested)
             {
                 await Refresh();
-                await Task.Delay(PollInterval, _cancelPoll.Token);
+                await Task.Delay(PollInterval, token);
             }
         }
 
