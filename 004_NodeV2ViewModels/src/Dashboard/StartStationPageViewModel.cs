@@ -215,9 +215,9 @@ namespace NodeV2.ViewModels.Dashboard
 
             StationName = _nameHelper.GetStationNameByIndex(index);
 
-            // Every time the page appears, the run time resets to the device's default manual run
-            // time, replacing an earlier choice.
-            SelectedNumberOfSeconds = CalculationService.GetDefaultManualStationRunTimeInSeconds(_deviceStateManager.Current);
+            // When the page appears without a chosen duration, the run time is the device's default
+            // manual run time.
+            SelectedNumberOfSeconds = SelectedNumberOfSeconds ?? CalculationService.GetDefaultManualStationRunTimeInSeconds(_deviceStateManager.Current);
             SelectedRunTime = TimeSpan.FromSeconds(SelectedNumberOfSeconds.Value);
         }
 

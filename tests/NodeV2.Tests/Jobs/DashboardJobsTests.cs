@@ -81,9 +81,14 @@ namespace NodeV2.Tests.Jobs
             _app.Tap(dashboard.SelectStationCommand, 2);
             var station = Shown<StartStationPageViewModel>();
             _app.WaitUntil(() => station.SelectedRunTime == TimeSpan.FromSeconds(1800));
-            _app.OnUi(() => station.SelectedRunTime = TimeSpan.FromSeconds(90));
+            _app.Tap(station.SetTimerCommand);
+            var picker = Shown<StartStationTimePickerPageViewModel>();
+            _app.OnUi(() => picker.SelectedTimeSpan = TimeSpan.FromSeconds(90));
+            _app.Tap(picker.AcceptCommand);
+            _app.WaitUntil(() => _app.Page<StartStationTimePickerPageViewModel>() == null && station.SelectedRunTime == TimeSpan.FromSeconds(90));
             _app.Tap(station.RunCommand);
             _app.WaitUntil(() => (int)State()["Station_2"]["State"] == 3 && _app.Page<DashboardPageViewModel>() != null && dashboard.CurrentRunningStationName == "Station 2");
+            Assert.InRange((int)State()["Station_2"]["Remaining"], 1, 90);
 
             _app.Tap(dashboard.SelectStationCommand, 2);
             station = Shown<StartStationPageViewModel>();
