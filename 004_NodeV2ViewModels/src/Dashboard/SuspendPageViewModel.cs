@@ -74,7 +74,7 @@ namespace NodeV2.ViewModels.Dashboard
 
         public Command RemoveDaysOffCommand { get; set; }
 
-        public override Task NavigatedToAsync()
+        public override async Task NavigatedToAsync()
         {
             // When the calendar page returned a duration and date, that page has already saved to
             // the controller, so this page pops itself as well.
@@ -82,7 +82,9 @@ namespace NodeV2.ViewModels.Dashboard
             {
                 if (SelectedDate != default)
                 {
-                    NavigationService.PopAsync(true);
+                    await NavigationService.PopAsync(true);
+                    await base.NavigatedToAsync();
+                    return;
                 }
             }
 
@@ -100,7 +102,7 @@ namespace NodeV2.ViewModels.Dashboard
             SelectedDate = _deviceStateManager.Current.Controller.ProgrammableDaysOff.UnixTimestampToDateTime().Date;
 
             SetSelectedDaysDisplay();
-            return base.NavigatedToAsync();
+            await base.NavigatedToAsync();
         }
 
         private void SetSelectedDaysDisplay()
@@ -129,6 +131,9 @@ namespace NodeV2.ViewModels.Dashboard
 
         private async Task NavigateToCalendarAsync()
         {
+            // Cleared so that only values passed back by the calendar page count as returned.
+            _duration = 0;
+            _selectedDate = default;
             await NavigationService.PushAsync<SuspendPageCalendarPickerViewModel>();
         }
 

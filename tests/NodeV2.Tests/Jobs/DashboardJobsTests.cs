@@ -123,6 +123,13 @@ namespace NodeV2.Tests.Jobs
             _app.Tap(dashboard.SuspendCommand);
             var suspend = Shown<SuspendPageViewModel>();
             _app.WaitUntil(() => suspend.Duration == 3);
+            // Leaving the calendar with back keeps the suspend page open.
+            _app.Tap(suspend.ShowCalendarCommand);
+            Shown<SuspendPageCalendarPickerViewModel>();
+            _app.OnUi(() => Xamarin.Forms.Application.Current.MainPage.SendBackButtonPressed());
+            _app.WaitUntil(() => _app.Page<SuspendPageCalendarPickerViewModel>() == null && suspend.Duration == 3);
+            _app.Tap(() => System.Threading.Tasks.Task.Delay(1000));
+            Assert.Same(suspend, _app.Page<SuspendPageViewModel>());
             _app.Tap(suspend.RemoveDaysOffCommand);
             _app.Tap(suspend.SaveDaysOffCommand);
             _app.WaitUntil(() => DaysOff() < 0 && dashboard.StateText == "Auto" && _app.Page<DashboardPageViewModel>() != null);
