@@ -58,7 +58,7 @@ namespace NodeV2.ViewModels.Infrastructure
 
         public static Command CreateCommand(Func<Task> action)
         {
-            return CreateCommand<int>(async (obj) => await action.Invoke());
+            return CreateCommand((Func<object, Task>)(async (obj) => await action.Invoke()));
         }
 
         public static Command CreateCommand(Func<object, Task> action)
