@@ -57,9 +57,13 @@ namespace NodeV2.ViewModels.Infrastructure
 
         protected async void OpenFilePicker()
         {
-            // When storage permission is missing, this pops the page but does not stop the method,
-            // so the picker is still opened afterwards.
-            await CheckStoragePermission();
+            // When storage permission is missing, this pops the page and returns
+            // without opening the picker.
+            if (!await _permissionsManager.CheckPermissionsAsync(Permission.Storage))
+            {
+                await NavigationService.PopAsync();
+                return;
+            }
             SelectedFilePath = await _filePicker.PickImageAsync();
         }
 
