@@ -61,12 +61,38 @@ namespace NodeV2.ViewModels.More
 
         public Command DownloadFirmwareCommand
         {
-            get { return new Command(async (firmwareInfo) => await DownloadFirmware((FirmwareListItem)firmwareInfo)); }
+            get
+            {
+                return new Command(async (firmwareInfo) =>
+                {
+                    try
+                    {
+                        await DownloadFirmware((FirmwareListItem)firmwareInfo);
+                    }
+                    catch (Exception)
+                    {
+                        // The item keeps NeedDownload set, so the user can tap it again.
+                    }
+                });
+            }
         }
 
         public Command DownloadAllFirmwaresCommand
         {
-            get { return new Command(async () => await DownloadAllFirmwares()); }
+            get
+            {
+                return new Command(async () =>
+                {
+                    try
+                    {
+                        await DownloadAllFirmwares();
+                    }
+                    catch (Exception)
+                    {
+                        // The items not yet downloaded keep NeedDownload set, so the user can tap again.
+                    }
+                });
+            }
         }
 
         public string CheckFirmwareLabel
@@ -111,6 +137,8 @@ namespace NodeV2.ViewModels.More
             {
                 await _awsS3FirmwareService.DownloadFirmwareToPhoneAsync(firmwareInfo.Filename, System.Threading.CancellationToken.None);
                 FirmwareCollection.FirstOrDefault(f => f.Filename == firmwareInfo.Filename).IconName = "check_circle.png";
+                FirmwareCollection.FirstOrDefault(f => f.Filename == firmwareInfo.Filename).NeedDownload = false;
+                AllCurrent = FirmwareCollection.All(f => !f.NeedDownload) && !IsEmpty;
             }
         }
 
@@ -126,6 +154,8 @@ namespace NodeV2.ViewModels.More
                 {
                     await _awsS3FirmwareService.DownloadFirmwareToPhoneAsync(firmware.Filename, System.Threading.CancellationToken.None);
                     FirmwareCollection.FirstOrDefault(f => f.Filename == firmware.Filename).IconName = "check_circle.png";
+                    firmware.NeedDownload = false;
+                    AllCurrent = FirmwareCollection.All(f => !f.NeedDownload) && !IsEmpty;
                 }
             }
         } 

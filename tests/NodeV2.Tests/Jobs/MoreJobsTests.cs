@@ -88,7 +88,7 @@ namespace NodeV2.Tests.Jobs
                 _app.WaitUntil(() => target.IconName == "check_circle.png");
                 Assert.Equal("N_Target_02_02.efi", File.ReadAllText(Path.Combine(_app.DataDir, "firmware", "Controller", "N_Target_02_02.efi")));
                 _app.Tap(page.DownloadAllFirmwaresCommand);
-                _app.WaitUntil(() => page.FirmwareCollection.All(f => f.IconName == "check_circle.png"));
+                _app.WaitUntil(() => page.FirmwareCollection.All(f => f.IconName == "check_circle.png" && !f.NeedDownload) && page.AllCurrent);
                 _app.Tap(page.CheckFirmwareCommand);
                 _app.WaitUntil(() => page.AllCurrent);
                 Assert.Equal(3, Directory.GetFiles(Path.Combine(_app.DataDir, "firmware"), "*", SearchOption.AllDirectories).Length);
