@@ -454,10 +454,11 @@ namespace NodeV2.ViewModels.Schedule
 
             // Update the SelectedIndex to properly show current selected index.
             _selectedStartTimeIndex = startTimeCount;
+            var newStartTime = this.StartTimes[startTimeCount];
 
-            // After this sort, _selectedStartTimeIndex still holds the pre-sort position, which
-            // may no longer point to the new entry.
+            // After this sort, _selectedStartTimeIndex is moved to the new entry's sorted position.
             this.SortTimes();
+            _selectedStartTimeIndex = newStartTime.Index;
             this.RaisePropertyChanged(nameof(this.StartTimes));
             this.RaisePropertyChanged(nameof(this.CanAddStartTimes));
         }

@@ -107,6 +107,8 @@ namespace NodeV2.Tests.Jobs
             foreach (var minutes in new[] { 1080, 390, 720, 1, 2, 3, 4, 5 })
             {
                 _app.Tap(startTimes.PrepareToAddNewStartTimeCommand);
+                // The picker reports its time again: the new entry keeps it, wherever it was sorted to.
+                _app.Tap(startTimes.TimeWasSetCommand, TimeSpan.FromMinutes(minutes));
                 _app.Tap(startTimes.TimeWasSetCommand, TimeSpan.FromMinutes(minutes));
             }
             Assert.False(startTimes.CanAddStartTimes);
