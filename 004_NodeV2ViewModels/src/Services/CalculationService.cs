@@ -228,9 +228,9 @@ namespace NodeV2.ViewModels.Services
         {
             var intervalStartDate = DateTimeOffset.FromUnixTimeSeconds(programData.IntervalDayNext).Date;
 
-            // An interval whose first date is still ahead has not begun, so today is not a
-            // watering day.
-            if (intervalStartDate > today)
+            // An interval whose first date is still ahead has not begun, and a zero interval waters
+            // on no day, so today is not a watering day.
+            if (intervalStartDate > today || programData.IntervalDayCount == 0)
             {
                 return false;
             }
@@ -393,6 +393,13 @@ namespace NodeV2.ViewModels.Services
             var intervalStartDate = DateTimeOffset.FromUnixTimeSeconds(programData.IntervalDayNext).Date;
             var dayCount = programData.IntervalDayCount;
 
+            // A zero interval waters on no day, as in the weekly total.
+            if (dayCount == 0)
+            {
+                startDate = DateTime.MaxValue;
+                return 0;
+            }
+
             // Before the interval begins, the first watering is its first date at the earliest
             // start.
             if (intervalStartDate > today)
@@ -406,10 +413,9 @@ namespace NodeV2.ViewModels.Services
 
             // Once the interval is running, step forward to the next multiple of the interval from
             // its first date.
-            if (programData.IntervalDayNext != 0 && intervalStartDate < today)
+            var nextWaterDayCount = NextWaterDayCount(startDate, intervalStartDate, dayCount);
+            if (programData.IntervalDayNext != 0 && intervalStartDate < today && nextWaterDayCount != 0)
             {
-                var nextWaterDayCount = NextWaterDayCount(startDate, intervalStartDate, dayCount);
-
                 startDate = startDate.AddDays(nextWaterDayCount);
 
                 startTime = programData.StartTimes

@@ -56,6 +56,8 @@ namespace NodeV2.Tests.ViewModels
         [InlineData(1, 256, 0, "2024-05-15 10:00", "2024-05-16 08:00")]
         // Every third day from the 10th, asked on the 15th: the 16th.
         [InlineData(2, 0, 3, "2024-05-15 10:00", "2024-05-16 08:00")]
+        // Every third day from the 10th, asked on the 16th after today's start: the 19th.
+        [InlineData(2, 0, 3, "2024-05-16 10:00", "2024-05-19 08:00")]
         public void NextStartTime_FollowsTheScheduleType(int scheduleType, int scheduleDays, int interval, string now, string expected)
         {
             var model = Model(new Program
