@@ -150,8 +150,8 @@ namespace NodeV2.ViewModels.Settings
             _deviceStateManager.Connection?.Device);
             await NavigationService.PopAsync<ControllerSettingsPageViewModel>(vm =>
             {
-                // The settings page is told a passcode exists even when it was just turned off.
-                vm.HasPasscode = true;
+                // The settings page is told whether a passcode now exists.
+                vm.HasPasscode = !IsPasscodeOff;
             });
         }
     }
