@@ -267,7 +267,7 @@ namespace NodeV2.ViewModels.Settings
 			}
 
 			// Validate the file extension
-			if (_imageExtensions.All(x => x != Path.GetExtension(SelectedFilePath)))
+			if (_imageExtensions.All(x => !string.Equals(x, Path.GetExtension(SelectedFilePath), StringComparison.OrdinalIgnoreCase)))
 			{
 				await _dialogService.ShowAlertAsync("WarningTitle", "InvalidImageFileType", "Ok");
 				return;
