@@ -95,14 +95,19 @@ namespace NodeV2.ViewModels.Settings
             // Sends the picked date as a Unix timestamp to the controller first, then mirrors it
             // locally.
             await CallDeviceAsync(() => _deviceStateManager.UpdateAsync(Commands.UpdateLastBatteryChangedDate(SelectedDate.ToUnixTimestamp())), _deviceStateManager.Connection?.Device);
-            var device = await _dataService.GetConnectedDeviceAsync(_deviceStateManager.Connection.Device.DeviceId);
+            var connectedDevice = _deviceStateManager.Connection?.Device;
+            if (connectedDevice == null)
+            {
+                return;
+            }
+            var device = await _dataService.GetConnectedDeviceAsync(connectedDevice.DeviceId);
             // No saved record exists yet for this controller, so one is created from the live
             // connection and the controller name.
             if (device == null)
             {
                 device = new PeripheralDevice
                 {
-                    DeviceId = _deviceStateManager.Connection.Device.DeviceId,
+                    DeviceId = connectedDevice.DeviceId,
                     DeviceName = _deviceStateManager.Current.Controller.Name
                 };
             }
