@@ -197,8 +197,8 @@ namespace NodeV2.ViewModels.Settings
         }
 
         /// <summary>
-        /// Frames all controllers. The centre is the mean of the non-zero coordinates, not the
-        /// midpoint of the bounding box. Example: latitudes 10.0 and 10.01 give a centre of 10.005
+        /// Frames all controllers. The centre is the midpoint of the bounding box of the non-zero
+        /// coordinates. Example: latitudes 10.0 and 10.01 give a centre of 10.005
         /// and a span of max(0.005, 0.01 + 0.001) = 0.011.
         /// </summary>
         async Task SetVisibleRegionUsingSetOfPositionsAsync(List<PeripheralDevice> controllers)
@@ -230,8 +230,8 @@ namespace NodeV2.ViewModels.Settings
             var minLongitude = longitudes.Min();
             var maxLongitude = longitudes.Max();
 
-            var centerLatitude = latitudes.Sum() / latitudes.Count();
-            var centerLongitude = longitudes.Sum() / longitudes.Count();
+            var centerLatitude = (minLatitude + maxLatitude) / 2;
+            var centerLongitude = (minLongitude + maxLongitude) / 2;
 
             var latDegrees = Math.Max(MinLatDegrees, maxLatitude - minLatitude+0.001);
             var longDegress = Math.Max(MinLongDegrees, maxLongitude - minLongitude + 0.001);
