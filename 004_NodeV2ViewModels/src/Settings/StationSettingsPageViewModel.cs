@@ -188,8 +188,8 @@ namespace NodeV2.ViewModels.Settings
 				return;
 			}
 
-			// The extension comparison is case-sensitive, so ".JPG" is rejected.
-			if (_imageExtensions.All(x => x != Path.GetExtension(SelectedFilePath)))
+			// The extension comparison ignores case, so ".JPG" is accepted.
+			if (_imageExtensions.All(x => !string.Equals(x, Path.GetExtension(SelectedFilePath), StringComparison.OrdinalIgnoreCase)))
 			{
 				await _dialogService.ShowAlertAsync("WarningTitle", "InvalidImageFileType", "Ok");
 				return;
