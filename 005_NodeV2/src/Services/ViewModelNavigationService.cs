@@ -61,12 +61,11 @@ namespace NodeV2.Services
         {
             get
             {
-                // Prefers the current tab's stack, then a master-detail detail stack. The third
-                // alternative can never be reached, because the second already returns the
-                // detail's navigation.
+                // Prefers the current tab's stack, then the current tab of a tabbed detail, then a
+                // master-detail detail stack.
                 var navigation = (Xamarin.Forms.Application.Current.MainPage as TabbedPage)?.CurrentPage?.Navigation
-                                 ?? (Xamarin.Forms.Application.Current.MainPage as MasterDetailPage)?.Detail?.Navigation
-                                 ?? (((Application.Current.MainPage as MasterDetailPage)?.Detail as TabbedPage)?.CurrentPage?.Navigation);
+                                 ?? (((Application.Current.MainPage as MasterDetailPage)?.Detail as TabbedPage)?.CurrentPage?.Navigation)
+                                 ?? (Xamarin.Forms.Application.Current.MainPage as MasterDetailPage)?.Detail?.Navigation;
                 if (navigation != null)
                 {
                     return navigation;
@@ -98,9 +97,9 @@ namespace NodeV2.Services
             }
 
             // A tab whose page has no IPageViewModel binding context leaves CurrentViewModel null,
-            // and NavigatedToAsync then throws.
+            // and NavigatedToAsync is then skipped.
             CurrentViewModel = page.BindingContext as IPageViewModel;
-            if (!_navigationTriggeredTabSwitch)
+            if (!_navigationTriggeredTabSwitch && CurrentViewModel != null)
             {
                 await CurrentViewModel.NavigatedToAsync();
             }
@@ -309,7 +308,7 @@ namespace NodeV2.Services
 
         /// <summary>
         /// Handles hardware or toolbar back. The page is already gone, so a false from
-        /// NavigatedFrom only leaves CurrentViewModel pointing at the removed page's model.
+        /// NavigatedFrom is ignored.
         /// </summary>
         private async void Popped(object sender, EventArgs e)
         {
@@ -317,10 +316,7 @@ namespace NodeV2.Services
             {
                 return;
             }
-            if (!(CurrentViewModel?.NavigatedFrom() ?? true))
-            {
-                return;
-            }
+            CurrentViewModel?.NavigatedFrom();
             var viewModel = (IPageViewModel)FormsNavigation.NavigationStack.Last().BindingContext;
             CurrentViewModel = viewModel;
             await viewModel.NavigatedToAsync();
