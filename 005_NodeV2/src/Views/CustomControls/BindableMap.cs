@@ -138,6 +138,8 @@ namespace NodeV2.Views.CustomControls
 				}
 			}
 
+			bindableMap.pins.Clear();
+
 			if (newValue != null)
 			{
 				if (newValue is ObservableCollection<NodeV2.ViewModels.Maps.Pin> observableNewValue)
@@ -145,8 +147,9 @@ namespace NodeV2.Views.CustomControls
 					observableNewValue.CollectionChanged += bindableMap.PinCollectionChanged;
 				}
 
-				// Items already in the new collection are not copied here; pins appear through
-				// later change events.
+				// Items already in the new collection are copied here; later ones appear through
+				// change events.
+				bindableMap.AddPins(((IList)newValue).OfType<NodeV2.ViewModels.Maps.Pin>().ToList());
 				bindableMap.ItemsSource = bindableMap.pins;
 			}
 		}
@@ -182,15 +185,17 @@ namespace NodeV2.Views.CustomControls
 		}
 
 		/// <summary>
-		/// Pins are matched by exact latitude and longitude, not by reference.
+		/// Pins are matched by their ModelPin reference.
 		/// </summary>
 		void RemovePins(IList oldItems)
 		{
 			foreach (NodeV2.ViewModels.Maps.Pin viewModelPin in oldItems.OfType<NodeV2.ViewModels.Maps.Pin>())
 			{
-				// Single throws when no shown pin, or more than one, has that exact position.
-				BindablePin pin = pins.Single(p => p.Position.Latitude == viewModelPin.Position.Latitude && p.Position.Longitude == viewModelPin.Position.Longitude);
-				pins.Remove(pin);
+				BindablePin pin = pins.FirstOrDefault(p => ReferenceEquals(p.ModelPin, viewModelPin));
+				if (pin != null)
+				{
+					pins.Remove(pin);
+				}
 			}
 		}
 
