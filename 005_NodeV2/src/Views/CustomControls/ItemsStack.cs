@@ -21,11 +21,15 @@ namespace NodeV2.Views.CustomControls
 
         /// <summary>
         /// Rebuilds every child on each new source; the handler added to the previous source is
-        /// never removed here.
+        /// removed here.
         /// </summary>
         private static void ItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var itemStack = (ItemsStack)bindable;
+            if (oldValue is INotifyCollectionChanged oldIncc)
+            {
+                oldIncc.CollectionChanged -= itemStack.CollectionChanged;
+            }
             itemStack.SetItems();
         }
 
@@ -37,9 +41,9 @@ namespace NodeV2.Views.CustomControls
         {
             var itemStack = (ItemsStack)bindable;
             var count = 0;
-            // Throws if ItemsSource is null when a selection is set. Count equals the item total
+            // Count is zero if ItemsSource is null when a selection is set. Count equals the item total
             // when the selected item is not found.
-            foreach (var item in itemStack.ItemsSource)
+            foreach (var item in itemStack.ItemsSource ?? new object[0])
             {
                 // Compares by reference, so an equal but distinct copy is never matched.
                 if (item == itemStack.SelectedItem) break;
@@ -112,8 +116,8 @@ namespace NodeV2.Views.CustomControls
         {
             Children.Clear();
 
-            // Subscribes before the null check, and again on each rebuild, so an observable source
-            // can deliver one change to several handlers.
+            // Subscribes before the null check; the previous source is unsubscribed when
+            // ItemsSource changes.
             if (ItemsSource is INotifyCollectionChanged incc)
             {
                 incc.CollectionChanged += CollectionChanged;
