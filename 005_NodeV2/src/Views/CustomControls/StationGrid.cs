@@ -101,14 +101,15 @@ namespace NodeV2.Views.CustomControls
 
         protected virtual void SetItems()
         {
-            // Unlike ItemsStack, a plain INotifyCollectionChanged source is not watched; only the
-            // mirrored copy below is.
+            // Unlike ItemsStack, a plain INotifyCollectionChanged source is not watched; only an
+            // ObservableCollection source is.
             Children.Clear();
          
 
             if (ItemsSource == null)
             {
                 ObservableSource = null;
+                NotifySource = null;
                 return;
             }
 
@@ -120,13 +121,12 @@ namespace NodeV2.Views.CustomControls
             if (type.IsConstructedGenericType &&
                 type.GetGenericTypeDefinition() == typeof(ObservableCollection<>))
             {
-                // The copy is a separate collection, so edits to ItemsSource itself do not reach
-                // CollectionChanged.
-                var observableCollection = Activator.CreateInstance(typeof(ObservableCollection<>).
-                                            MakeGenericType(type.GenericTypeArguments), ItemsSource);
-                // Null unless the element type is object, so typed collections get no live
-                // updates.
-                ObservableSource = observableCollection as ObservableCollection<object>;
+                // The source itself is watched, whatever its element type.
+                NotifySource = (INotifyCollectionChanged)ItemsSource;
+            }
+            else
+            {
+                NotifySource = null;
             }
         }
 
@@ -171,6 +171,26 @@ namespace NodeV2.Views.CustomControls
             }
         }
 
+        private INotifyCollectionChanged _notifySource;
+
+        private INotifyCollectionChanged NotifySource
+        {
+            set
+            {
+                if (_notifySource != null)
+                {
+                    _notifySource.CollectionChanged -= CollectionChanged;
+                }
+
+                _notifySource = value;
+
+                if (_notifySource != null)
+                {
+                    _notifySource.CollectionChanged += CollectionChanged;
+                }
+            }
+        }
+
         void CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             var requiresReset = false;
@@ -186,9 +206,7 @@ namespace NodeV2.Views.CustomControls
                         int i = e.NewStartingIndex;
                         foreach (var item in e.NewItems)
                         {
-                            // Passes an already built view, so GetItemView runs a second time with
-                            // that view as the BindingContext.
-                            AddChild(i++, GetItemView(item));
+                            AddChild(i++, item);
                         }
                     }
 
@@ -212,10 +230,15 @@ namespace NodeV2.Views.CustomControls
                         int i = e.NewStartingIndex;
                         foreach (var item in items)
                         {
-                            // Moved views are rebuilt from the view objects by AddChild, and row
-                            // and column follow only the moved items' new indices, while the other
-                            // children keep their old cells.
-                            AddChild(i++, item);
+                            // Moved views are reinserted as they are, then every child gets the
+                            // cell of its current index.
+                            Children.Insert(i++, item);
+                        }
+
+                        for (var j = 0; j < Children.Count; j++)
+                        {
+                            SetRow(Children[j], j / 2);
+                            SetColumn(Children[j], j % 2);
                         }
                     }
                     break;
@@ -253,7 +276,7 @@ namespace NodeV2.Views.CustomControls
                         int i = e.NewStartingIndex;
                         foreach (var item in e.NewItems)
                         {
-                            AddChild(i++, GetItemView(item));
+                            AddChild(i++, item);
                         }
                     }
 
