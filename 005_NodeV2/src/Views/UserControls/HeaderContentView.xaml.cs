@@ -120,8 +120,8 @@ namespace NodeV2.Views.UserControls
 
         public string SignalLevel
         {
-            get { return (string)GetValue(SignalLevelProperty); }
-            set { SetValue(SignalLevelProperty, value); }
+            get { return ((int)GetValue(SignalLevelProperty)).ToString(); }
+            set { SetValue(SignalLevelProperty, int.Parse(value)); }
         }
 
         public string RightImage
