@@ -50,6 +50,7 @@ namespace NodeV2.Views.UserControls
             {
                 case 2:
                     OverlayIcon.ResourceId = "NodeV2.Resources.Drawable.ic_status_auto.svg";
+                    Grid.IsVisible = true;
                     break;
                 default:
                     Grid.IsVisible = false;
