@@ -121,7 +121,7 @@ namespace NodeV2.Views.UserControls
             if (widthConstraint == Double.PositiveInfinity)
             {
                 return new SizeRequest(
-                    new Size(Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Width, HeightRequest));
+                    new Size(Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Width / Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density, HeightRequest));
             }
 
             return new SizeRequest(new Size(widthConstraint, HeightRequest));
