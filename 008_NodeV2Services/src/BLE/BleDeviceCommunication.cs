@@ -733,7 +733,7 @@ namespace NodeV2.Services.BLE
             newDp.pin = PinEncryptDecrypt(ActualPin, dp.randomNumber);
             byte[] DpBytes = newDp.ToBytes();
             byte[] encryptedData = MessageEncryptDecrypt(DpBytes, (byte)Marshal.SizeOf(newDp));
-            Trace.WriteLine($"{PinMessageType.LoginChallengeResponse}: {BitConverter.ToString(encryptedData)}");
+            Trace.WriteLine($"{PinMessageType.LoginChallengeResponse}");
 
             CreatePinPacketAckEvent(PinMessageType.LoginChallengeResult);
             await GattServer.WriteCharacteristicValueAsync(BleGuids.PinService, BleGuids.PinServiceCharacteristic, encryptedData);
@@ -790,7 +790,7 @@ namespace NodeV2.Services.BLE
             byte[] DpBytes = outgoingPinInfo.ToBytes();
             byte[] encryptedData = MessageEncryptDecrypt(DpBytes, (byte) Marshal.SizeOf(outgoingPinInfo));
             Trace.WriteLine(
-                $"{PinMessageType.ChangePinChallengeResponse}: {BitConverter.ToString(encryptedData)}");
+                $"{PinMessageType.ChangePinChallengeResponse}");
 
             CreatePinPacketAckEvent(PinMessageType.ChangePinChallengeResult);
             await GattServer.WriteCharacteristicValueAsync(BleGuids.PinService, BleGuids.PinServiceCharacteristic,
