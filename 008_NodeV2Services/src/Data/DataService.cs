@@ -484,7 +484,7 @@ namespace NodeV2.Services.Data
             {
                 //get current data version
                 var currentMigration = await context.Connection.Table<MigrationVersion>()
-                                                .OrderBy(mv => mv.Version)
+                                                .OrderByDescending(mv => mv.Version)
                                                 .FirstOrDefaultAsync();
 
                 // With no recorded migration the baseline is "0", so every migration file whose
@@ -573,9 +573,13 @@ namespace NodeV2.Services.Data
         {
             using (var context = await ConnectionContext<T>.CreateAsync())
             {
-                // The filter calls reflection inside the expression that SQLite-net translates to
-                // SQL.
-                var foundObj = await context.Connection.Table<T>().Where(d => d.GetType().GetProperty("Id").GetValue(d, null) as int? == id).FirstOrDefaultAsync();
+                // The filter is built as an expression on the Id property that SQLite-net
+                // translates to SQL.
+                var param = Expression.Parameter(typeof(T), "d");
+                var idProperty = Expression.Property(param, "Id");
+                var predicate = Expression.Lambda<Func<T, bool>>(
+                    Expression.Equal(idProperty, Expression.Convert(Expression.Constant(id), idProperty.Type)), param);
+                var foundObj = await context.Connection.Table<T>().Where(predicate).FirstOrDefaultAsync();
                 return foundObj;
             }
         }
