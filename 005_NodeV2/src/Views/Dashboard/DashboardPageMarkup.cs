@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace NodeV2.Views.Dashboard
 {
     /// <summary>
-    /// Fluent setters used by the station tile template (DashboardPage.3); each sets one value and
+    /// Fluent setters used by the station tile template (DashboardPage.StationTile); each sets one value and
     /// returns the element.
     /// </summary>
     public static class DashboardPageMarkup
