@@ -49,7 +49,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J01_FirstStartWelcomes_ContinueOpensTheTabs_LinkOpens()
+        public void FirstStartWelcomes_ContinueOpensTheTabs_LinkOpens()
         {
             _app.Tabs();
             Assert.NotNull(_app.Welcome);
@@ -69,7 +69,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J02_ScanListsTheControllers_OrSaysWhyItCannot()
+        public void ScanListsTheControllers_OrSaysWhyItCannot()
         {
             var connect = Disconnected();
             _app.Dialogs.Clear();
@@ -90,7 +90,7 @@ namespace NodeV2.Tests.Jobs
         [Theory]
         [InlineData("Back Yard", null)]
         [InlineData("Front Yard", "1234")]
-        public void J03_Connect_SetsTheClockSavesTheRowAndOpensTheDashboard(string name, string pin)
+        public void Connect_SetsTheClockSavesTheRowAndOpensTheDashboard(string name, string pin)
         {
             var connect = Disconnected();
             // Forgets the remembered passcode, so the passcode popup is asked for.
@@ -119,7 +119,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J04_Disconnect_RowIsAvailableAndTheDashboardShowsDisconnected()
+        public void Disconnect_RowIsAvailableAndTheDashboardShowsDisconnected()
         {
             _app.Connect("Front Yard", "1234");
             var connect = _app.Tabs();
@@ -132,7 +132,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J05_ControllerDropsTheLink_AlertThenTheConnectTab()
+        public void ControllerDropsTheLink_AlertThenTheConnectTab()
         {
             _app.Connect("Front Yard", "1234");
             var connect = _app.Resolve<ConnectPageViewModel>();
@@ -142,7 +142,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J06_DueBatteryReminders_ClearingOneAndAllWritesTheRows()
+        public void DueBatteryReminders_ClearingOneAndAllWritesTheRows()
         {
             _app.Connect("Back Yard");
             _app.Connect("Front Yard", "1234");
@@ -168,7 +168,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J07_ForgetAllPreviouslyConnected_RowsLeaveTheDatabaseAndTheList()
+        public void ForgetAllPreviouslyConnected_RowsLeaveTheDatabaseAndTheList()
         {
             var connect = _app.Tabs();
             Data.SaveConnectedDeviceAsync(new PeripheralDevice { DeviceId = Guid.NewGuid(), DeviceName = "Old Yard" }).GetAwaiter().GetResult();
@@ -183,7 +183,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J08_MapOfMyControllers_PinsFromTheSavedPositions_SaveWritesTheMovedOnes()
+        public void MapOfMyControllers_PinsFromTheSavedPositions_SaveWritesTheMovedOnes()
         {
             _app.Connect("Back Yard");
             var id = _app.Controller("Back Yard").Id;

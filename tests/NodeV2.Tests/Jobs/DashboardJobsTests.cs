@@ -24,7 +24,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J12_LiveStatus_FollowsARunStartedAtTheController()
+        public void LiveStatus_FollowsARunStartedAtTheController()
         {
             var dashboard = Dashboard();
             Assert.Equal(("Front Yard", "100%", "100", 4), (dashboard.Heading, dashboard.BatteryPercentage, dashboard.SeasonalAdjustLabel, dashboard.Stations.Count()));
@@ -42,7 +42,7 @@ namespace NodeV2.Tests.Jobs
         [InlineData("A", 11)]
         [InlineData("3", 1)]
         [InlineData("0", 10)]
-        public void J13_ManualRun_OfAProgramAStationOrAllStations(string choice, int controllerState)
+        public void ManualRun_OfAProgramAStationOrAllStations(string choice, int controllerState)
         {
             var dashboard = Dashboard();
             Controller("{\"Set\":{\"Program_A\":{\"RunTime\":[0,60,0,0]}}}");
@@ -75,7 +75,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J14_StationTile_StartsWithTheControllersDefaultTimeAndStops()
+        public void StationTile_StartsWithTheControllersDefaultTimeAndStops()
         {
             var dashboard = Dashboard();
             _app.Tap(dashboard.SelectStationCommand, 2);
@@ -98,7 +98,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J15_StopAll_StopsTheControllerAndTheDashboardFollows()
+        public void StopAll_StopsTheControllerAndTheDashboardFollows()
         {
             var dashboard = Dashboard();
             Controller("{\"Set\":{\"Manual\":{\"ProgramLetter\":\"T\",\"RunTime\":120}}}");
@@ -108,7 +108,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J16_SuspendUntilADate_AndRemoveTheSuspension()
+        public void SuspendUntilADate_AndRemoveTheSuspension()
         {
             var dashboard = Dashboard();
             var day = DateTime.Today.AddDays(3);
@@ -136,7 +136,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J17_Logs_ListedNewestFirst_SharedAndCleared()
+        public void Logs_ListedNewestFirst_SharedAndCleared()
         {
             var dashboard = Dashboard();
             Controller("{\"Set\":{\"Manual\":{\"StationNumber\":4,\"RunTime\":60}}}");
@@ -161,7 +161,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J18_WateringCalendar_MarksThePlannedAndThePastDays()
+        public void WateringCalendar_MarksThePlannedAndThePastDays()
         {
             var dashboard = Dashboard();
             var program = new { Set = new { Program_A = new { ScheduleType = 0, ScheduleDays = 127, StartTimes = new[] { 360, 65535, 65535, 65535, 65535, 65535, 65535, 65535 }, RunTime = new[] { 60, 0, 0, 0 } } } };
@@ -186,7 +186,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J19_SeasonalAdjust_GlobalAndMonthly_ReachTheControllerAndTheDashboard()
+        public void SeasonalAdjust_GlobalAndMonthly_ReachTheControllerAndTheDashboard()
         {
             var dashboard = Dashboard();
             _app.Tap(dashboard.NavigateToSeasonalAdjustCommand);

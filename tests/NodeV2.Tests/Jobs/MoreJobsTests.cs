@@ -27,7 +27,7 @@ namespace NodeV2.Tests.Jobs
         private string Bucket => Path.Combine(_app.S3Root, "nodev2firmwareupdates");
 
         [Fact]
-        public void J10_ControllerFirmwareFromTheDetailsRow_IsUploadedAndTheSettingsRestored()
+        public void ControllerFirmwareFromTheDetailsRow_IsUploadedAndTheSettingsRestored()
         {
             _app.UseS3();
             _app.Connect("Front Yard", "1234");
@@ -64,7 +64,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J11_FirmwareDownloads_NewestPerType_OneAndAll_OfflineAndUpToDate()
+        public void FirmwareDownloads_NewestPerType_OneAndAll_OfflineAndUpToDate()
         {
             _app.UseS3();
             // None newer than the stand-in controller's (2.2, 1.00, 1.02), so no connect offers them.
@@ -101,7 +101,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J46_SavedSchedules_DeleteOneThenAll()
+        public void SavedSchedules_DeleteOneThenAll()
         {
             _app.Connect("Front Yard", "1234");
             var schedules = _app.Resolve<ICopyProgramService>();
@@ -123,7 +123,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J47_AppInfo_OpensLinksMailAndStore_AboutShowsTheVersion()
+        public void AppInfo_OpensLinksMailAndStore_AboutShowsTheVersion()
         {
             var output = new StringWriter();
             var console = Console.Out;

@@ -54,7 +54,7 @@ namespace NodeV2.Tests.Jobs
         private JToken Program(char letter) => JObject.Parse(_app.Controller("Front Yard").Handle("{\"Read\":\"All\"}"))["Program_" + letter];
 
         [Fact]
-        public void J20_SwitchingProgramShowsItsWaterDaysStartAndRunTimes()
+        public void SwitchingProgramShowsItsWaterDaysStartAndRunTimes()
         {
             var schedule = Schedule();
             Update(Commands.ProgramWaterDays('C', 0, 127 + 128, 0, 0));
@@ -72,7 +72,7 @@ namespace NodeV2.Tests.Jobs
         [Theory]
         [InlineData(0, 0, 5 + 256, 0)]
         [InlineData(2, 2, 5 + 256, 3)]
-        public void J21_WaterDaysAreSavedToTheController(int segment, int type, int days, int interval)
+        public void WaterDaysAreSavedToTheController(int segment, int type, int days, int interval)
         {
             var waterDays = Push<WaterDaysPageViewModel>(Schedule().WaterDaysEditCommand);
             if (segment == 2)
@@ -97,7 +97,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J22_StartTimesAreAddedChangedDeletedAndSavedSortedAndPadded()
+        public void StartTimesAreAddedChangedDeletedAndSavedSortedAndPadded()
         {
             var startTimes = Push<StartTimesEditPageViewModel>(Schedule().StartTimeEditCommand);
             while (_app.OnUi(() => startTimes.StartTimes.Count) > 0)
@@ -134,7 +134,7 @@ namespace NodeV2.Tests.Jobs
         });
 
         [Fact]
-        public void J23_RunTimeFromThePickerIsSaved()
+        public void RunTimeFromThePickerIsSaved()
         {
             var runTimes = Push<RunTimesEditPageViewModel>(Schedule().RunTimeEditCommand);
             var picker = Push<StartStationTimePickerPageViewModel>(runTimes.SetRunTimeCommand, 1);
@@ -147,7 +147,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task J24_ScheduleIsSavedUnderAUniqueName()
+        public async System.Threading.Tasks.Task ScheduleIsSavedUnderAUniqueName()
         {
             var schedule = Schedule();
             var name = "Saved " + Guid.NewGuid().ToString("N");
@@ -169,7 +169,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J25_ImportingASavedScheduleReprogramsTheController()
+        public void ImportingASavedScheduleReprogramsTheController()
         {
             var schedule = Schedule();
             var name = "Import " + Guid.NewGuid().ToString("N");
@@ -185,7 +185,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J26_ScheduleInfoShowsTheLastEditReadFromTheController()
+        public void ScheduleInfoShowsTheLastEditReadFromTheController()
         {
             var schedule = Schedule();
             Update(Commands.ProgramRunTime('C', new[] { 60, 0, 0, 0 }));
@@ -195,7 +195,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J27_ControllerSettingsOpenFromTheScheduleTab()
+        public void ControllerSettingsOpenFromTheScheduleTab()
         {
             Push<SettingsPageViewModel>(Schedule().NavigateToSettingsCommand);
             Back();

@@ -34,7 +34,7 @@ namespace NodeV2.Tests.Jobs
         [InlineData("System", "ControllerOff", true)]
         [InlineData("Rain sensor", "ClickSensorEnabled", true)]
         [InlineData("Pump/master valve", "PmvEnabled", true)]
-        public void J28_J29_J35_ToggleRows_ReachTheControllerAndBack(string title, string field, bool afterFirstFlip)
+        public void ToggleRows_ReachTheControllerAndBack(string title, string field, bool afterFirstFlip)
         {
             var settings = OpenSettings();
             foreach (var expected in new[] { afterFirstFlip, !afterFirstFlip })
@@ -51,7 +51,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J30_RainDelay_SavesDays()
+        public void RainDelay_SavesDays()
         {
             var page = Open<ClikDelayPageViewModel>(OpenSettings().NavigateToClikDelaySettingCommand);
             _app.OnUi(() => page.SelectedClikDelay = "3");
@@ -59,7 +59,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J31_SoilMoistureSensor_ReadsTheLevel_SavesTriggerAndOn_ShowsHelp()
+        public void SoilMoistureSensor_ReadsTheLevel_SavesTriggerAndOn_ShowsHelp()
         {
             var page = Open<SoilMoistureSensorPageViewModel>(OpenSettings().NavigateToSoilMoistureSensorSettingCommand);
             _app.WaitUntil(() => page.SoilMoistureLevel == State()["Sensor"]["MoistureSensor"].ToString());
@@ -75,7 +75,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J32_RenameProgram()
+        public void RenameProgram()
         {
             var page = Open<ProgramNameEditPageViewModel>(OpenSettings().NavigateToProgramCommand, "B");
             Assert.Equal("Program B", page.ProgramName);
@@ -88,7 +88,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J33_Station_NamePhotoCycleSoak_PhotoStoredUprightAndShownOnTheTile()
+        public void Station_NamePhotoCycleSoak_PhotoStoredUprightAndShownOnTheTile()
         {
             var photo = Path.Combine(_app.DataDir, "sideways.jpg");
             File.WriteAllBytes(photo, SidewaysJpeg(40, 20));
@@ -128,7 +128,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J34_DelayBetweenStations_OnSavesTheDelay_OffWritesZero()
+        public void DelayBetweenStations_OnSavesTheDelay_OffWritesZero()
         {
             var page = Open<DelayBetweenStationsPageViewModel>(OpenSettings().NavigateToDelayBetweenStationsCommand);
             _app.Tap(page.ToggleDelayCommand);
@@ -140,7 +140,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J36_DefaultManualRunTime()
+        public void DefaultManualRunTime()
         {
             var page = Open<ManualRunTimePageViewModel>(OpenSettings().NavigateToManualRunTimeCommand);
             _app.OnUi(() => page.SelectedTimeSpan = new TimeSpan(1, 15, 0));
@@ -148,7 +148,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J37_LastBatteryChange_OnTheControllerAndInTheDatabase()
+        public void LastBatteryChange_OnTheControllerAndInTheDatabase()
         {
             var page = Open<LastBatteryChangeDatePageViewModel>(OpenSettings().NavigateToLastBatteryChangeDateCommand);
             var date = DateTime.Today.AddDays(-10);
@@ -158,7 +158,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J38_BatteryReminder_SavedInTheDatabaseAndKeptOnReconnect()
+        public void BatteryReminder_SavedInTheDatabaseAndKeptOnReconnect()
         {
             foreach (var months in new[] { 6, 0 })
             {
@@ -184,7 +184,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J39_RemoveController_DeletesLocalDataAndDisconnects()
+        public void RemoveController_DeletesLocalDataAndDisconnects()
         {
             var settings = OpenSettings();
             var id = Device.Connection.Device.DeviceId;
@@ -194,7 +194,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J40_FactoryReset_WipesTheControllerReadsItBackAndSetsTheClock()
+        public void FactoryReset_WipesTheControllerReadsItBackAndSetsTheClock()
         {
             var settings = OpenSettings();
             _app.Controller("Front Yard").Handle("{\"Set\":{\"Station_1\":{\"Name\":\"Old\"}}}");
@@ -209,7 +209,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J42_ControllerPhotoAndLocation_Stored()
+        public void ControllerPhotoAndLocation_Stored()
         {
             var page = Open<ControllerSettingsPageViewModel>(OpenSettings().NavigateToControllerCommand);
             _app.Tap(page.ModifyControllerImageCommand);
@@ -223,7 +223,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J43_ControllerOnTheMap_SavesThePosition()
+        public void ControllerOnTheMap_SavesThePosition()
         {
             Environment.SetEnvironmentVariable("NODEV2_LOCATION", "40.5,-74.25");
             try
@@ -243,7 +243,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J41_RenameController_ReconnectsUnderTheNewName()
+        public void RenameController_ReconnectsUnderTheNewName()
         {
             var settings = OpenSettings();
             foreach (var name in new[] { "Garden", "Front Yard" })
@@ -261,7 +261,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J44_Passcode_ChangeRemoveAdd_TheControllerTakesTheNewOne()
+        public void Passcode_ChangeRemoveAdd_TheControllerTakesTheNewOne()
         {
             // Change 1234 to 5678, remove it, add 1234 again.
             foreach (var (current, next) in new[] { ("1234", "5678"), ("5678", "0"), (null, "1234") })
@@ -288,7 +288,7 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
-        public void J45_SerialNumberAndFirmwareVersionsShown()
+        public void SerialNumberAndFirmwareVersionsShown()
         {
             var page = Open<ControllerSettingsPageViewModel>(OpenSettings().NavigateToControllerCommand);
             _app.WaitUntil(() => page.ControllerFirmwareVersion != null);
