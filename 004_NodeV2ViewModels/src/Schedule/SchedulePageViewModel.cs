@@ -517,7 +517,7 @@ namespace NodeV2.ViewModels.Schedule
             // 65535 marks an unused start-time slot. Those slots are dropped and the rest are
             // sorted so they are numbered in time order.
             var times = programData.StartTimes?
-                                   .Where(x => x != 65535)
+                                   .Where(x => x != CalculationService.StartTimePlaceholder)
                                    .OrderBy(x => x)
                                    .ToArray();
 

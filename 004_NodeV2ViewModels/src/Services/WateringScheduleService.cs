@@ -107,7 +107,7 @@ namespace NodeV2.ViewModels.Services
 
             // A program whose start times are all 65535 or whose run times are all zero never
             // waters.
-            if (program.StartTimes.All(t => t == 65535) || program.RunTime.All(t => t == 0))
+            if (program.StartTimes.All(t => t == CalculationService.StartTimePlaceholder) || program.RunTime.All(t => t == 0))
             {
                 return false;
             }
