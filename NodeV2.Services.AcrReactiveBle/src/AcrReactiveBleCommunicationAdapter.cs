@@ -251,7 +251,7 @@ namespace NodeV2.Services.AcrReactiveBle
                                                                              // completes. Setting the result after assigning
                                                                              // tcsConnection means tcsConnection is non-null
                                                                              // whenever scanSucceeded is true.
-                                                                             tcsConnection = ConnectToDeviceInternalAsync(acrPd, connectTimeout);
+                                                                             tcsConnection = ConnectToDeviceInternalAsync(acrPd, connectTimeout, ble);
                                                                              // TrySetResult is used because the scan may emit the
                                                                              // same device again, or the timeout may already have
                                                                              // cancelled tcsScan, and a second completion must
