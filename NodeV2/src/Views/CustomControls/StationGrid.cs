@@ -108,7 +108,6 @@ namespace NodeV2.Views.CustomControls
 
             if (ItemsSource == null)
             {
-                ObservableSource = null;
                 NotifySource = null;
                 return;
             }
@@ -148,27 +147,6 @@ namespace NodeV2.Views.CustomControls
             SetRow(itemView, row);
             SetColumn(itemView, column);
             Children.Add(itemView);
-        }
-
-        private ObservableCollection<object> _observableSource;
-
-        protected ObservableCollection<object> ObservableSource
-        {
-            get { return _observableSource; }
-            set
-            {
-                if (_observableSource != null)
-                {
-                    _observableSource.CollectionChanged -= CollectionChanged;
-                }
-
-                _observableSource = value;
-
-                if (_observableSource != null)
-                {
-                    _observableSource.CollectionChanged += CollectionChanged;
-                }
-            }
         }
 
         private INotifyCollectionChanged _notifySource;
