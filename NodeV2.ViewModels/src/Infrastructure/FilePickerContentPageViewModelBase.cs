@@ -59,9 +59,8 @@ namespace NodeV2.ViewModels.Infrastructure
         {
             // When storage permission is missing, this pops the page and returns
             // without opening the picker.
-            if (!await _permissionsManager.CheckPermissionsAsync(Permission.Storage))
+            if (!await CheckStoragePermission())
             {
-                await NavigationService.PopAsync();
                 return;
             }
             SelectedFilePath = await _filePicker.PickImageAsync();
@@ -92,12 +91,17 @@ namespace NodeV2.ViewModels.Infrastructure
             }
         }
 
-        protected async Task CheckStoragePermission()
+        /// <summary>
+        /// Without storage permission the page is popped and false is returned.
+        /// </summary>
+        protected async Task<bool> CheckStoragePermission()
         {
             if (!await _permissionsManager.CheckPermissionsAsync(Permission.Storage))
             {
                 await NavigationService.PopAsync();
+                return false;
             }
+            return true;
         }
     }
 }
