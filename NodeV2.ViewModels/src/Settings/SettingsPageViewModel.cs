@@ -611,9 +611,9 @@ namespace NodeV2.ViewModels.Settings
         }
 
         /// <summary>
-        /// Works on the sensor group inside SectionsAndItems directly, not on _items. That group is
-        /// absent while the system is off, so the method then does nothing, including the device
-        /// write.
+        /// Works on the sensor group inside SectionsAndItems directly and keeps _items in step, so a
+        /// list rebuilt from _items agrees with it. That group is absent while the system is off, so
+        /// the method then does nothing, including the device write.
         /// </summary>
         public async Task ToggleRainSensor()
         {
@@ -627,6 +627,7 @@ namespace NodeV2.ViewModels.Settings
                 Trace.WriteLine("ToggleRainSensor TOGGLE ON, moving items");
                 var copy = _hiddenSensorItems.ToArray();
                 MoveItemsFromTo(copy, _hiddenSensorItems, system);
+                _items.AddRange(copy);
             }
             else if (!_rainClikSensorItem.IsOn && system.Contains(_rainClikDelayItem))
             {
@@ -634,6 +635,7 @@ namespace NodeV2.ViewModels.Settings
                 Trace.WriteLine("ToggleRainSensor TOGGLE OFF, removing items");
                 var copy = new ListItem[] { _rainClikDelayItem };
                 MoveItemsFromTo(copy, system, _hiddenSensorItems);
+                _items.Remove(_rainClikDelayItem);
             }
 
             // Only writes when the toggle and the device differ, so re-entering with matching

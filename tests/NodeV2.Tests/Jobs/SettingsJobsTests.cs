@@ -51,6 +51,30 @@ namespace NodeV2.Tests.Jobs
         }
 
         [Fact]
+        public void RainSensorOff_SystemOffAndOn_TheDelayRowStaysHiddenThenShowsOnce()
+        {
+            var settings = OpenSettings();
+            void Flip(string title, string field, bool value)
+            {
+                var row = _app.OnUi(() => settings.SectionsAndItems.SelectMany(s => s).OfType<ToggleListItem>().Single(t => t.Title == title));
+                _app.OnUi(() => row.IsOn = field == "ControllerOff" ? !value : value);
+                _app.Tap(row.ToggleCommand);
+                _app.WaitUntil(() => (bool)State()["Controller"][field] == value && (bool)JObject.FromObject(Device.Current.Controller)[field] == value);
+            }
+            int DelayRows() => _app.OnUi(() => settings.SectionsAndItems.SelectMany(s => s).OfType<StateNavListItem>().Count(i => i.Title == "Rain sensor delay"));
+            Flip("Rain sensor", "ClickSensorEnabled", true);
+            // The page opened again is built with the sensor on.
+            settings = OpenSettings();
+            Flip("Rain sensor", "ClickSensorEnabled", false);
+            Flip("System", "ControllerOff", true);
+            Flip("System", "ControllerOff", false);
+            Assert.Equal(0, DelayRows());
+            Flip("Rain sensor", "ClickSensorEnabled", true);
+            Assert.Equal(1, DelayRows());
+            Flip("Rain sensor", "ClickSensorEnabled", false);
+        }
+
+        [Fact]
         public void RainDelay_SavesDays()
         {
             var page = Open<ClikDelayPageViewModel>(OpenSettings().NavigateToClikDelaySettingCommand);
