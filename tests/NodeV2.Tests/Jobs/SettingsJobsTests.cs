@@ -39,11 +39,7 @@ namespace NodeV2.Tests.Jobs
             var settings = OpenSettings();
             foreach (var expected in new[] { afterFirstFlip, !afterFirstFlip })
             {
-                var row = _app.OnUi(() => settings.SectionsAndItems.SelectMany(s => s).OfType<ToggleListItem>().Single(t => t.Title == title));
-                _app.OnUi(() => row.IsOn = !row.IsOn);
-                _app.Tap(row.ToggleCommand);
-                // Flips back once the app has its own write's answer, as a person sees the switch settle.
-                _app.WaitUntil(() => (bool)State()["Controller"][field] == expected && (bool)JObject.FromObject(Device.Current.Controller)[field] == expected);
+                Flip(settings, title, field, expected);
                 // While off, the list folds to the system row; the rain delay row shows with the rain sensor on.
                 _app.WaitUntil(() => settings.SectionsAndItems.Count == 1 == (field == "ControllerOff" && expected));
                 Assert.Equal(field == "ClickSensorEnabled" && expected, _app.OnUi(() => settings.SectionsAndItems.SelectMany(s => s).OfType<StateNavListItem>().Any(i => i.Title == "Rain sensor delay")));
@@ -54,24 +50,17 @@ namespace NodeV2.Tests.Jobs
         public void RainSensorOff_SystemOffAndOn_TheDelayRowStaysHiddenThenShowsOnce()
         {
             var settings = OpenSettings();
-            void Flip(string title, string field, bool value)
-            {
-                var row = _app.OnUi(() => settings.SectionsAndItems.SelectMany(s => s).OfType<ToggleListItem>().Single(t => t.Title == title));
-                _app.OnUi(() => row.IsOn = field == "ControllerOff" ? !value : value);
-                _app.Tap(row.ToggleCommand);
-                _app.WaitUntil(() => (bool)State()["Controller"][field] == value && (bool)JObject.FromObject(Device.Current.Controller)[field] == value);
-            }
             int DelayRows() => _app.OnUi(() => settings.SectionsAndItems.SelectMany(s => s).OfType<StateNavListItem>().Count(i => i.Title == "Rain sensor delay"));
-            Flip("Rain sensor", "ClickSensorEnabled", true);
+            Flip(settings, "Rain sensor", "ClickSensorEnabled", true);
             // The page opened again is built with the sensor on.
             settings = OpenSettings();
-            Flip("Rain sensor", "ClickSensorEnabled", false);
-            Flip("System", "ControllerOff", true);
-            Flip("System", "ControllerOff", false);
+            Flip(settings, "Rain sensor", "ClickSensorEnabled", false);
+            Flip(settings, "System", "ControllerOff", true);
+            Flip(settings, "System", "ControllerOff", false);
             Assert.Equal(0, DelayRows());
-            Flip("Rain sensor", "ClickSensorEnabled", true);
+            Flip(settings, "Rain sensor", "ClickSensorEnabled", true);
             Assert.Equal(1, DelayRows());
-            Flip("Rain sensor", "ClickSensorEnabled", false);
+            Flip(settings, "Rain sensor", "ClickSensorEnabled", false);
         }
 
         [Fact]
@@ -317,6 +306,16 @@ namespace NodeV2.Tests.Jobs
             var page = Open<ControllerSettingsPageViewModel>(OpenSettings().NavigateToControllerCommand);
             _app.WaitUntil(() => page.ControllerFirmwareVersion != null);
             Assert.Equal(("100001", "1.00", "1.02", "2.2 A"), (page.SerialNumber, page.BootloaderFirmwareVersion, page.BluetoothFirmwareVersion, page.ControllerFirmwareVersion));
+        }
+
+        /// <summary>Flips a toggle row of the settings list and waits until the controller and the app hold the field's new value.</summary>
+        private void Flip(SettingsPageViewModel settings, string title, string field, bool expected)
+        {
+            var row = _app.OnUi(() => settings.SectionsAndItems.SelectMany(s => s).OfType<ToggleListItem>().Single(t => t.Title == title));
+            _app.OnUi(() => row.IsOn = !row.IsOn);
+            _app.Tap(row.ToggleCommand);
+            // Flips back once the app has its own write's answer, as a person sees the switch settle.
+            _app.WaitUntil(() => (bool)State()["Controller"][field] == expected && (bool)JObject.FromObject(Device.Current.Controller)[field] == expected);
         }
 
         /// <summary>Opens More › Controller settings connected to Front Yard and waits for its rows.</summary>
